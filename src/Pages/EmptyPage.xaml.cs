@@ -1,0 +1,19 @@
+using CommunityToolkit.Maui.Extensions;
+using Microsoft.Extensions.DependencyInjection;
+
+using DraraRen.Base;
+using DraraRen.Models;
+using DraraRen.Services;
+
+using static DraraRen.Helpers.Enums;
+
+namespace DraraRen.Pages;
+
+public partial class EmptyPage : ContentBasePage
+{
+    public EmptyPage()
+    {
+        // Loads EmptyPage.xaml; without this call the "TBD..." label never appears.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,18 @@
+using CommunityToolkit.Mvvm.Messaging;
+using DraraRen.Base;
+using DraraRen.ViewModels;
+
+namespace DraraRen.Pages
+{
+	public partial class ProfilesBasePage : ContentBasePage
+	{
+		/// <summary>
+		/// View model is passed to the base page, presumably as binding context for the
+		/// state-switched grids.
+		/// </summary>
+		public ProfilesBasePage(ProfilesBaseViewModel viewModel) : base(viewModel)
+		{
+			InitializeComponent();
+		}
+	}
+}
