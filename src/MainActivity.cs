@@ -7,7 +7,6 @@ using Android.Runtime;
 using AndroidX.AppCompat.App;
 using Java.Lang;
 using DraraRen.Base;
-using DraraRen.Base.Log;
 using DraraRen.Interfaces;
 using DraraRen.Platforms;
 
@@ -67,7 +66,7 @@ namespace DraraRen
             {
                 // This reads the activity's current Intent, not the new intent passed in, unless
                 // that intent has already been set.
-                detectedTag = Intent.GetParcelableExtra(NfcAdapter.ExtraTag).JavaCast<Tag>();
+                detectedTag = intent.GetParcelableExtra(NfcAdapter.ExtraTag).JavaCast<Tag>();
             }
 
             if (detectedTag != null)

@@ -23,7 +23,9 @@ namespace DraraRen
                 {
                     // Every CollectionView in the app is rendered by the custom handler instead of
                     // the default one.
+#if ANDROID
                     handlers.AddHandler<CollectionView, CustomCollectionViewHandler>();
+#endif
                 })
                 .ConfigureEssentials(essentials =>
                 {

@@ -49,6 +49,7 @@ internal class ExtendedGestureContentView : Microsoft.Maui.Controls.ContentView
     {
         // The handler mapper is shared by every ContentView, so the key is made unique to keep one
         // mapping per instance instead of replacing earlier ones.
+#if ANDROID
         ContentViewHandler.Mapper.AppendToMapping("MyCustomization" + Guid.NewGuid().ToString(), (handler, view) =>
         {
             handler.PlatformView.Touch += (sender, e) =>
@@ -61,6 +62,7 @@ internal class ExtendedGestureContentView : Microsoft.Maui.Controls.ContentView
                 }
             };
         });
+#endif
     }
 
     DateTime? _startTime { get; set; }

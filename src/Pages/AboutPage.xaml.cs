@@ -2,8 +2,6 @@ using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Microsoft.Maui.Dispatching;
 using DraraRen.Base;
-using DraraRen.Helpers;
-using DraraRen.Helpers.PRIVAVEX;
 using DraraRen.ViewModels;
 
 namespace DraraRen.Pages;

@@ -1,11 +1,7 @@
-using CommunityToolkit.Maui.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 
 using DraraRen.Base;
-using DraraRen.Models;
 using DraraRen.Services;
-
-using static DraraRen.Helpers.Enums;
 
 namespace DraraRen.Pages;
 

@@ -1,5 +1,4 @@
 using DraraRen.Base;
-using DraraRen.Base.Model;
 using DraraRen.ViewModels;
 
 namespace DraraRen.Pages;

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using DraraRen.Base;
 using DraraRen.Interfaces;
 using DraraRen.Model;
-using DraraRen.Services.Platform;
 using DraraRen.Services.Protocol;
 
 namespace DraraRen.Services;

@@ -5,7 +5,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Storage;
 using DraraRen.Base;
-using DraraRen.Base.Log;
 using DraraRen.Interfaces;
 
 namespace DraraRen.ViewModels;

@@ -2,7 +2,6 @@ using System.Text;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Maui.Storage;
 using DraraRen.Base;
-using DraraRen.Base.Log;
 
 namespace DraraRen.ViewModels;
 

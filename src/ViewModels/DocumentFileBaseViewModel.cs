@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Maui.Storage;
 using DraraRen.Base;
-using DraraRen.Base.Log;
 
 namespace DraraRen.ViewModels;
 

@@ -215,7 +215,7 @@ public abstract class ExecuteBaseViewModel : BaseViewModel, IBackNavigationSuppo
         {
             // The master code is checked only for Master profiles. Other types pass with any
             // MasterCode, including null.
-            isValid = ValidationUtils.IsNumericCode(MasterCode);
+            isValid = ValidationUtils.IsNumericCode(MasterCode, false);
             MasterCodeValidationText = isValid ? string.Empty : PrisaRiaResUi.Get("EditProfile_ValidateCode");
             if (!isValid)
                 errorMessages.Add(PrisaRiaResUi.Get("EditProfile_ValidateCode"));

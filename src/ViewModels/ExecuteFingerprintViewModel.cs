@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DraraRen.Interfaces;
 using DraraRen.Model;
-using DraraRen.Resources.Localization;
 
 
 namespace DraraRen.ViewModels;

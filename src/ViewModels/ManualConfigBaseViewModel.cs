@@ -88,7 +88,7 @@ public abstract class ManualConfigBaseViewModel : BaseViewModel, IBackNavigation
     {
         // Nothing is sent and the state stays unchanged if validation fails. Showing the errors is
         // left to the profile.
-        bool isValid = CurrentProfile.Validate();
+        bool isValid = CurrentProfile.Validate(false, null, true);
         if (isValid)
         {
             // bei Android the OS handling NFC show its own UI, so switching to manual config page not needed

@@ -1,0 +1,11 @@
+namespace DraraRen.Interfaces;
+
+public enum ProcessState
+{
+    Started,
+    TagFound,
+    Finished,
+    FinishedWithSuccess,
+    Error,
+    Canceled
+}

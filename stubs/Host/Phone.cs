@@ -1,0 +1,52 @@
+// Stand-in for what Android does for the app on a phone: it creates MainApplication and runs its
+// start, creates the launcher activity MainActivity and runs OnCreate then OnResume, and holds a
+// lock to the phone's NFC adapter when asked. Everything runs on the app's main thread.
+using Android.Nfc;
+using DraraRen;
+using Microsoft.Maui.StandIn;
+
+namespace Host;
+
+public class Phone
+{
+    public MainApplication Application { get; private set; }
+
+    public MainActivity Activity { get; private set; }
+
+    public static MainLooper MainThread => MauiPlatform.Looper;
+
+    public Shell Shell => Shell.Current;
+
+    /// <summary>The page Shell shows now.</summary>
+    public Page CurrentPage => Shell.Current?.CurrentPage;
+
+    /// <summary>The title of the current tab or menu entry.</summary>
+    public string CurrentTitle => Shell.Current?.CurrentItem?.CurrentItem?.CurrentItem?.Title;
+
+    public string CurrentRoute => Shell.Current?.CurrentState?.Location?.OriginalString;
+
+    public Task StartAsync() => MainThread.Invoke(() =>
+    {
+        Application = new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+        Application.OnCreate();
+        Activity = new MainActivity();
+        Activity.PerformCreate(null);
+        Activity.PerformResume();
+    });
+
+    public Task GoToAsync(string route) => MainThread.Invoke(() => Shell.Current.GoToAsync(route));
+
+    /// <summary>Holds a tag to the phone: the adapter hands it to the app's reader callback.</summary>
+    public Task<bool> HoldAsync(Tag tag)
+    {
+        var held = new TaskCompletionSource<bool>();
+        MainThread.Post(() => held.SetResult(NfcAdapter.Default?.Discover(tag) ?? false));
+        return held.Task;
+    }
+
+    public Task StopAsync() => MainThread.Invoke(() =>
+    {
+        Activity.PerformPause();
+        Activity.PerformDestroy();
+    });
+}

@@ -1,0 +1,9 @@
+// The host example: starts the app as Android would and prints where the Shell is.
+using Host;
+
+var phone = new Phone();
+await phone.StartAsync();
+await Phone.MainThread.Invoke(() =>
+    Console.WriteLine($"Route: {phone.CurrentRoute}\nPage: {phone.CurrentPage?.GetType().Name}\nTitle: {phone.CurrentTitle}"));
+Console.WriteLine(((DraraRen.Base.BaseViewModel)phone.CurrentPage.BindingContext).IsActive);
+await phone.StopAsync();
