@@ -65,7 +65,15 @@ namespace Microsoft.Maui.StandIn
             ((Element)window).Handler = handler;
             if (window is Window { Page: Shell shell })
             {
-                shell.Navigated += (sender, e) => CreateCurrentPage(shell);
+                // The page's handler is what makes the window take alerts.
+                var shellHandler = new StandInViewHandler();
+                shellHandler.SetMauiContext(context);
+                shell.Handler = shellHandler;
+                shell.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == nameof(Shell.CurrentState))
+                        CreateCurrentPage(shell);
+                };
                 CreateCurrentPage(shell);
             }
             window.Created();
@@ -109,6 +117,11 @@ namespace Microsoft.Maui.StandIn
     public sealed class StandInWindowHandler() : ElementHandler<IWindow, object>(new PropertyMapper<IWindow, StandInWindowHandler>())
     {
         protected override object CreatePlatformElement() => new object();
+    }
+
+    public sealed class StandInViewHandler() : ViewHandler<IView, object>(new PropertyMapper<IView, StandInViewHandler>())
+    {
+        protected override object CreatePlatformView() => new object();
     }
 
     /// <summary>The app's main thread: runs posted work in order, with a synchronization context.</summary>

@@ -21,7 +21,9 @@ public class Phone
     public Page CurrentPage => Shell.Current?.CurrentPage;
 
     /// <summary>The title of the current tab or menu entry.</summary>
-    public string CurrentTitle => Shell.Current?.CurrentItem?.CurrentItem?.CurrentItem?.Title;
+    public string CurrentTitle => Shell.Current?.CurrentItem?.CurrentItem?.CurrentItem?.Title is { Length: > 0 } title
+        ? title
+        : Shell.Current?.CurrentItem?.Title;
 
     public string CurrentRoute => Shell.Current?.CurrentState?.Location?.OriginalString;
 
@@ -35,6 +37,9 @@ public class Phone
     });
 
     public Task GoToAsync(string route) => MainThread.Invoke(() => Shell.Current.GoToAsync(route));
+
+    /// <summary>The hardware Back button.</summary>
+    public Task BackAsync() => MainThread.Invoke(() => Shell.Current.SendBackButtonPressed());
 
     /// <summary>Holds a tag to the phone: the adapter hands it to the app's reader callback.</summary>
     public Task<bool> HoldAsync(Tag tag)

@@ -5,5 +5,4 @@ var phone = new Phone();
 await phone.StartAsync();
 await Phone.MainThread.Invoke(() =>
     Console.WriteLine($"Route: {phone.CurrentRoute}\nPage: {phone.CurrentPage?.GetType().Name}\nTitle: {phone.CurrentTitle}"));
-Console.WriteLine(((DraraRen.Base.BaseViewModel)phone.CurrentPage.BindingContext).IsActive);
 await phone.StopAsync();

@@ -58,6 +58,13 @@ public sealed class AppFixture : IAsyncLifetime
             return MauiPlatform.Messages.Skip(count).ToList();
     }
 
+    /// <summary>A tap on a view: its tap gesture's command runs.</summary>
+    public static void Tap(View view)
+    {
+        var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().First();
+        tap.Command.Execute(tap.CommandParameter);
+    }
+
     public static string Text(string key) => PrisaRiaResUi.Get(key);
 }
 
