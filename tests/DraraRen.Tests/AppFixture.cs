@@ -58,6 +58,45 @@ public sealed class AppFixture : IAsyncLifetime
             return MauiPlatform.Messages.Skip(count).ToList();
     }
 
+    /// <summary>The elements under root that are shown: they and all their parents up to root are visible.</summary>
+    public static IEnumerable<T> Shown<T>(Element root) where T : VisualElement
+        => root.GetVisualTreeDescendants().OfType<T>().Where(element =>
+        {
+            for (Element e = element; e != null && e != root.Parent; e = e.Parent)
+                if (e is VisualElement { IsVisible: false })
+                    return false;
+            return true;
+        });
+
+    /// <summary>Presses the shown button with this text, or this image.</summary>
+    public static async Task PressAsync(Element root, string textOrImage)
+    {
+        Button button = null;
+        await WaitForAsync(() => (button = Shown<Button>(root).FirstOrDefault(b => b.Text == textOrImage || (b.ImageSource as FileImageSource)?.File == textOrImage)) != null);
+        await OnMainAsync(button.SendClicked);
+    }
+
+    /// <summary>Types into the entry with this name in the view's XAML.</summary>
+    public static Task TypeAsync(Element view, string entryName, string text) => OnMainAsync(() =>
+        view.FindByName<InputView>(entryName).Text = text);
+
+    /// <summary>Checks the shown radio button with this text.</summary>
+    public static async Task CheckAsync(Element root, string text)
+    {
+        RadioButton button = null;
+        await WaitForAsync(() => (button = Shown<RadioButton>(root).FirstOrDefault(b => (b as Controls.LabeledRadioButton)?.Text == text || b.Content as string == text)) != null);
+        await OnMainAsync(() => button.IsChecked = true);
+    }
+
+    /// <summary>Turns developer mode on as a user does: seven quick taps on the About logo.</summary>
+    public async Task DevModeOnAsync()
+    {
+        var page = await OpenAsync<Pages.AboutPage>("//about");
+        var logo = await OnMainAsync(() => page.GetVisualTreeDescendants().OfType<Image>().Single());
+        for (int i = 0; i < 7; i++)
+            await OnMainAsync(() => Tap(logo));
+    }
+
     /// <summary>A tap on a view: its tap gesture's command runs.</summary>
     public static void Tap(View view)
     {
