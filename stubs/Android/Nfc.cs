@@ -75,6 +75,9 @@ namespace Android.Nfc
 
         internal Func<byte[], byte[]> Transceive { get; }
 
+        /// <summary>True once the phone has connected to the tag.</summary>
+        public bool WasConnected { get; internal set; }
+
         public byte[] GetId() => _id;
     }
 }
@@ -93,7 +96,7 @@ namespace Android.Nfc.Tech
 
         public Task ConnectAsync()
         {
-            IsConnected = true;
+            IsConnected = Tag.WasConnected = true;
             return Task.CompletedTask;
         }
 

@@ -41,12 +41,18 @@ public class Phone
     /// <summary>The hardware Back button.</summary>
     public Task BackAsync() => MainThread.Invoke(() => Shell.Current.SendBackButtonPressed());
 
-    /// <summary>Holds a tag to the phone: the adapter hands it to the app's reader callback.</summary>
-    public Task<bool> HoldAsync(Tag tag)
+    /// <summary>
+    /// Holds a tag to the phone: the adapter hands it to the app's reader callback, again while
+    /// the app has not connected to it (as a user moves the lock away and back), for up to 10 s.
+    /// </summary>
+    public async Task<bool> HoldAsync(Tag tag)
     {
-        var held = new TaskCompletionSource<bool>();
-        MainThread.Post(() => held.SetResult(NfcAdapter.Default?.Discover(tag) ?? false));
-        return held.Task;
+        for (int i = 0; i < 20 && !tag.WasConnected; i++)
+        {
+            await MainThread.Invoke(() => NfcAdapter.Default?.Discover(tag));
+            await Task.Delay(500);
+        }
+        return tag.WasConnected;
     }
 
     public Task StopAsync() => MainThread.Invoke(() =>

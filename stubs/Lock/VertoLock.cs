@@ -19,8 +19,8 @@ public class VertoLock : ILockProcessor
         Reset();
     }
 
-    public byte[] TransportKey { get; private set; }
-    public byte[] AdminKey { get; private set; }
+    public byte[] TransportKey { get; set; }
+    public byte[] AdminKey { get; set; }
     public string ProjectId { get; set; }
     public NfcOperatingModeType OperatingMode { get; set; }
     public bool AcousticSignal { get; set; }
@@ -136,7 +136,7 @@ public class VertoLock : ILockProcessor
         BitConverter.GetBytes(ConfigCounter).CopyTo(answer, 13);
         BitConverter.GetBytes(CredentialRevision).CopyTo(answer, 17);
         answer[21] = (byte)OperatingMode;
-        answer[22] = (byte)((AcousticSignal ? 1 : 0) | (LearnMode ? 2 : 0) | (FactoryState ? 4 : 0) | 8);
+        answer[22] = (byte)((AcousticSignal ? 0x80 : 0) | (LearnMode ? 0x40 : 0) | (FactoryState ? 0x20 : 0) | 0x10);
         answer[23] = (byte)BoltState;
         Encoding.ASCII.GetBytes(ProductName).CopyTo(answer, 24);
         Encoding.ASCII.GetBytes(FirmwareVersion).CopyTo(answer, 40);

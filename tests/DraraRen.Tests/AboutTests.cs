@@ -19,6 +19,7 @@ public class AboutTests(AppFixture app)
     [Fact]
     public async Task SevenQuickTapsOnTheLogoTurnDeveloperModeOnAndShowTheLog()
     {
+        await app.RestartAsync();
         var page = await app.OpenAsync<AboutPage>("//about");
         var logo = await AppFixture.OnMainAsync(() => page.GetVisualTreeDescendants().OfType<Image>().Single());
         int before = AppFixture.MessageCount;

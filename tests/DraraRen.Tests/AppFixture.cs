@@ -11,7 +11,7 @@ namespace DraraRen.Tests;
 /// </summary>
 public sealed class AppFixture : IAsyncLifetime
 {
-    public Phone Phone { get; } = new Phone();
+    public Phone Phone { get; private set; } = new Phone();
 
     public async Task InitializeAsync()
     {
@@ -21,9 +21,20 @@ public sealed class AppFixture : IAsyncLifetime
 
     public Task DisposeAsync() => Task.CompletedTask;
 
+    /// <summary>Closes the app and starts it again, as after the user left it; the data folder stays.</summary>
+    public async Task RestartAsync()
+    {
+        await Phone.StopAsync();
+        Phone = new Phone();
+        await Phone.StartAsync();
+    }
+
     /// <summary>Goes to a route and returns the page Shell shows there.</summary>
     public async Task<T> OpenAsync<T>(string route) where T : Page
     {
+        // Coming from another page, as a user does, so the page appears afresh.
+        if (await OnMainAsync(() => Phone.CurrentRoute) == route)
+            await Phone.GoToAsync(route == "//about" ? "//description" : "//about");
         await Phone.GoToAsync(route);
         return await OnMainAsync(() => (T)Phone.CurrentPage);
     }

@@ -1,4 +1,9 @@
+using Android.Nfc;
+using DraraRen.Base;
+using DraraRen.Interfaces;
 using DraraRen.Pages;
+using DraraRen.Platforms;
+using Lock;
 
 namespace DraraRen.Tests;
 
@@ -11,6 +16,18 @@ public class StartTests(AppFixture app)
         await app.OpenAsync<Page>("//start/pincode/profile");
         Assert.Equal("//start/pincode/profile", await AppFixture.OnMainAsync(() => app.Phone.CurrentRoute));
         Assert.IsType<ProfilesPincodePage>(await AppFixture.OnMainAsync(() => app.Phone.CurrentPage));
+    }
+
+    [Fact]
+    public async Task TheNextStartReopensTheLastTabOnItsProfiles()
+    {
+        await app.OpenAsync<ExecuteFingerprintPage>("//start/fingerprint/execute");
+        await Task.Delay(500);
+
+        await app.RestartAsync();
+
+        await AppFixture.WaitForAsync(() => app.Phone.CurrentRoute == "//start/fingerprint/profile");
+        Assert.IsType<ProfilesFingerprintPage>(await AppFixture.OnMainAsync(() => app.Phone.CurrentPage));
     }
 
     [Theory]
@@ -32,5 +49,66 @@ public class StartTests(AppFixture app)
         var page = await app.OpenAsync<Page>(route);
         Assert.IsType(pageType, page);
         Assert.NotNull(await AppFixture.OnMainAsync(() => page.BindingContext));
+    }
+
+    [Fact]
+    public async Task WithNfcSwitchedOffTheUserIsSentToTheNfcSettings()
+    {
+        int before = AppFixture.MessageCount;
+        NfcAdapter.Default.IsEnabled = false;
+        try
+        {
+            // The user switched NFC off in another app and comes back.
+            await AppFixture.OnMainAsync(() => app.Phone.Activity.PerformPause());
+            await AppFixture.OnMainAsync(() => app.Phone.Activity.PerformResume());
+
+            await AppFixture.WaitForAsync(() => app.Phone.Activity.StartedActivities.Any(i => i.Action == Android.Provider.Settings.ActionNfcSettings));
+            Assert.Contains($"{AppFixture.Text("Disabled")}: {AppFixture.Text("NFC_Error_Disabled")}", AppFixture.MessagesSince(before));
+        }
+        finally
+        {
+            NfcAdapter.Default.IsEnabled = true;
+        }
+    }
+
+    [Fact]
+    public async Task APhoneWithoutNfcTellsTheUser()
+    {
+        var adapter = NfcAdapter.Default;
+        NfcAdapter.Default = null;
+        int before = AppFixture.MessageCount;
+        try
+        {
+            await app.RestartAsync();
+
+            await AppFixture.WaitForAsync(() => AppFixture.MessagesSince(before).Contains($"{AppFixture.Text("Error")}: {AppFixture.Text("NFC_Error_NotSupported")}"));
+            Assert.Empty(app.Phone.Activity.StartedActivities);
+        }
+        finally
+        {
+            NfcAdapter.Default = adapter;
+            await app.RestartAsync();
+        }
+    }
+
+    [Fact]
+    public async Task ALockHeldToThePhoneReachesTheAppAndAnswersItsFrames()
+    {
+        var tag = new St25dvTag(new TaLock(Model.ProfileType.Fingerprint));
+        var nfc = (NfcVService)ServiceResolver.GetService<INfcVService>();
+        await AppFixture.OnMainAsync(() => nfc.Cancel());
+        var held = tag.CreateTag();
+
+        var open = Host.Phone.MainThread.Invoke(() => nfc.OpenAsync());
+        var holding = app.Phone.HoldAsync(held);
+        await open;
+        Assert.Same(held, nfc.DetectedTag);
+        await Host.Phone.MainThread.Invoke(() => nfc.ConnectAsync());
+        Assert.True(await holding);
+
+        byte[] answer = await nfc.TransmitAsync(0, 0xAD, [0x0D]);
+        Assert.Equal([0x00, 0x00], answer);
+        Assert.Equal([0x22, 0xAD, 0x02, .. tag.Id, 0x0D], tag.ReceivedCommands.Last());
+        await nfc.CloseAsync();
     }
 }

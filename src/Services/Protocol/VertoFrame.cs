@@ -11,8 +11,8 @@ namespace DraraRen.Services.Protocol;
 /// with the session key over everything before it.
 /// Answer (0x81, 0x82, 0x85), 104 bytes: [0] 0x80 | request type, [1] error code, [2] charge %,
 /// [3..4] supply voltage mV, [5..12] project id, [13..16] config counter, [17..20] credential
-/// revision, [21] operating mode, [22] bits: 0 sound on, 1 learn mode, 2 factory state,
-/// 3 end position, [23] bolt state, [24..39] product name, [40..47] firmware, [48..55] lock id,
+/// revision, [21] operating mode, [22] flags from the most significant bit: sound on, learn mode,
+/// factory state, end position, [23] bolt state, [24..39] product name, [40..47] firmware, [48..55] lock id,
 /// [56..71] lock name, [72..103] HMAC-SHA256 over 0..71. An answer with an error code of 0x10 or
 /// more is not signed: the lock could not check the request's key.
 /// </summary>
