@@ -27,6 +27,14 @@ public class Phone
 
     public string CurrentRoute => Shell.Current?.CurrentState?.Location?.OriginalString;
 
+    /// <summary>The phone's language, as its settings set it for every thread of the app.</summary>
+    public static void SetLanguage(string name)
+    {
+        var culture = new System.Globalization.CultureInfo(name);
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = culture;
+        MainThread.Post(() => System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = culture);
+    }
+
     public Task StartAsync() => MainThread.Invoke(() =>
     {
         Application = new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
