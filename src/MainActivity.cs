@@ -64,8 +64,6 @@ namespace DraraRen
             }
             else
             {
-                // This reads the activity's current Intent, not the new intent passed in, unless
-                // that intent has already been set.
                 detectedTag = intent.GetParcelableExtra(NfcAdapter.ExtraTag).JavaCast<Tag>();
             }
 
