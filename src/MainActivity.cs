@@ -101,6 +101,7 @@ namespace DraraRen
                 // Registration failure is only logged, so the activity still starts without
                 // adapter state updates.
                 RegisterReceiver(nfcAdapterBroadcastReceiver, new IntentFilter(NfcAdapter.ActionAdapterStateChanged));
+                RegisterReceiver(rfidServiceBroadcastReceiver, new IntentFilter(BROADCAST_ACTION));
             }
             catch (System.Exception ex)
             {
@@ -180,6 +181,7 @@ namespace DraraRen
             // Unregistered here because it was registered in OnCreate; an unregistered receiver
             // would leak the activity.
             this.UnregisterReceiver(nfcAdapterBroadcastReceiver);
+            this.UnregisterReceiver(rfidServiceBroadcastReceiver);
 
             base.OnDestroy();
         }

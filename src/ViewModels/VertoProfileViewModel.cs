@@ -95,7 +95,7 @@ public class VertoProfileViewModel : BaseViewModel
 
     /// <summary>
     /// async void, so exceptions are caught here. It keeps a stored default project ID, creating
-    /// one if missing, and gives a new profile its own freshly generated ID.
+    /// one if missing, and gives it to a new profile.
     /// </summary>
     public async void UpdateItemsAsync(bool fillDefaultProjectId)
     {
@@ -111,7 +111,7 @@ public class VertoProfileViewModel : BaseViewModel
 
             if (fillDefaultProjectId)
             {
-                ProjectId = Utils.generateProjectId();
+                ProjectId = projectId;
             }
         }
         catch (Exception e)

@@ -33,7 +33,7 @@ namespace Microsoft.Maui.StandIn
         /// <summary>Every alert and toast shown, as "title: message", oldest first.</summary>
         public static List<string> Messages { get; } = new();
 
-        /// <summary>The answer to an alert with a cancel button (title, message); OK/accept by default.</summary>
+        /// <summary>The answer to an alert (title, message): OK/accept unless a caller sets another.</summary>
         public static Func<string, string, bool> AlertAnswer { get; set; } = (title, message) => true;
 
         public static MainLooper Looper { get; } = new MainLooper();
@@ -94,7 +94,7 @@ namespace Microsoft.Maui.StandIn
         private static Task<bool> DisplayAlert(Page page, AlertArguments args)
         {
             Show($"{args.Title}: {args.Message}");
-            return Task.FromResult(args.Cancel == null || AlertAnswer(args.Title, args.Message));
+            return Task.FromResult(AlertAnswer(args.Title, args.Message));
         }
 
         /// <summary>The app's services, plus the answer to alerts that MAUI looks up by key.</summary>

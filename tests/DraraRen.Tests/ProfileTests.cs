@@ -174,7 +174,11 @@ public class ProfileTests(AppFixture app)
         await AppFixture.PressAsync(page, "save_white_24dp");
         await AppFixture.PressAsync(page, "undo_white_24dp");
         await AppFixture.WaitForAsync(() => ((VertoProfilesBaseViewModel)page.BindingContext).Profiles.Any(p => p.ProfileName == name));
-        Assert.Equal(8, (await AppFixture.OnMainAsync(() => profile.ProjectId)).Length);
+        string projectId = await AppFixture.OnMainAsync(() => profile.ProjectId);
+        Assert.Equal(8, projectId.Length);
+        var next = await CreateAsync(page, NewName());
+        await AppFixture.WaitForAsync(() => ((VertoProfileViewModel)next.BindingContext).ProjectId == projectId);
+        await AppFixture.PressAsync(page, "undo_white_24dp");
 
         await RunAsync(page, c => c.ItemTappedCommand, await RowAsync(page, name));
         var opened = await AppFixture.OnMainAsync(() => (VertoProfileViewModel)AppFixture.Shown<EditProfileView>(page).Single().BindingContext);

@@ -92,6 +92,16 @@ public class StartTests(AppFixture app)
     }
 
     [Fact]
+    public async Task TheRfidServiceBroadcastReachesTheApp()
+    {
+        var broadcast = new Android.Content.Intent("com.calrarex_locks.tsprogrammer.rfidEvent").PutExtra("cause", 7);
+
+        await AppFixture.OnMainAsync(() => app.Phone.Activity.SendBroadcast(broadcast));
+
+        Assert.Contains("RfidServiceBroadcast onReceive 7", Log.GetLogHistory());
+    }
+
+    [Fact]
     public async Task ALockHeldToThePhoneReachesTheAppAndAnswersItsFrames()
     {
         var tag = new St25dvTag(new TaLock(Model.ProfileType.Fingerprint));
