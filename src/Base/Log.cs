@@ -41,51 +41,26 @@ public static class Log
         }
     }
 
-    public static class Base
+    /// <summary>
+    /// The level methods of one log area, named after the area's class.
+    /// </summary>
+    public abstract class Area<T>
     {
-        public static void d(params object[] args) => Write("D", nameof(Base), args);
-        public static void i(params object[] args) => Write("I", nameof(Base), args);
-        public static void w(params object[] args) => Write("W", nameof(Base), args);
-        public static void e(params object[] args) => Write("E", nameof(Base), args);
+        public static void d(params object[] args) => Write("D", typeof(T).Name, args);
+        public static void i(params object[] args) => Write("I", typeof(T).Name, args);
+        public static void w(params object[] args) => Write("W", typeof(T).Name, args);
+        public static void e(params object[] args) => Write("E", typeof(T).Name, args);
     }
 
-    public static class NFC
-    {
-        public static void d(params object[] args) => Write("D", nameof(NFC), args);
-        public static void i(params object[] args) => Write("I", nameof(NFC), args);
-        public static void w(params object[] args) => Write("W", nameof(NFC), args);
-        public static void e(params object[] args) => Write("E", nameof(NFC), args);
-    }
+    public sealed class Base : Area<Base> { }
 
-    public static class Communication
-    {
-        public static void d(params object[] args) => Write("D", nameof(Communication), args);
-        public static void i(params object[] args) => Write("I", nameof(Communication), args);
-        public static void w(params object[] args) => Write("W", nameof(Communication), args);
-        public static void e(params object[] args) => Write("E", nameof(Communication), args);
-    }
+    public sealed class NFC : Area<NFC> { }
 
-    public static class TransferData
-    {
-        public static void d(params object[] args) => Write("D", nameof(TransferData), args);
-        public static void i(params object[] args) => Write("I", nameof(TransferData), args);
-        public static void w(params object[] args) => Write("W", nameof(TransferData), args);
-        public static void e(params object[] args) => Write("E", nameof(TransferData), args);
-    }
+    public sealed class Communication : Area<Communication> { }
 
-    public static class Crypto
-    {
-        public static void d(params object[] args) => Write("D", nameof(Crypto), args);
-        public static void i(params object[] args) => Write("I", nameof(Crypto), args);
-        public static void w(params object[] args) => Write("W", nameof(Crypto), args);
-        public static void e(params object[] args) => Write("E", nameof(Crypto), args);
-    }
+    public sealed class TransferData : Area<TransferData> { }
 
-    public static class CryptoDetails
-    {
-        public static void d(params object[] args) => Write("D", nameof(CryptoDetails), args);
-        public static void i(params object[] args) => Write("I", nameof(CryptoDetails), args);
-        public static void w(params object[] args) => Write("W", nameof(CryptoDetails), args);
-        public static void e(params object[] args) => Write("E", nameof(CryptoDetails), args);
-    }
+    public sealed class Crypto : Area<Crypto> { }
+
+    public sealed class CryptoDetails : Area<CryptoDetails> { }
 }

@@ -91,6 +91,15 @@ public sealed class AppFixture : IAsyncLifetime
     public static Task TypeAsync(Element view, string entryName, string text) => OnMainAsync(() =>
         view.FindByName<InputView>(entryName).Text = text);
 
+    /// <summary>Presses "create" on a profile page and names the new profile in its editor.</summary>
+    public static async Task<Controls.EditProfileView> CreateProfileAsync(Page page, string name)
+    {
+        await PressAsync(page, Text("Profiles_CreateNewCmd"));
+        var editor = await OnMainAsync(() => Shown<Controls.EditProfileView>(page).Single());
+        await TypeAsync(editor, "ProfileNameEntry", name);
+        return editor;
+    }
+
     /// <summary>Checks the shown radio button with this text.</summary>
     public static async Task CheckAsync(Element root, string text)
     {

@@ -14,17 +14,17 @@ public class ProfileTests(AppFixture app)
 {
     private static string NewName() => "Profile " + Guid.NewGuid().ToString("N")[..8];
 
-    private static async Task<EditProfileView> CreateAsync(Page page, string name)
+    /// <summary>Saves the profile in the editor and goes back to the list, where it then shows.</summary>
+    private static async Task SaveAndCloseAsync(Page page, string name)
     {
-        await AppFixture.PressAsync(page, AppFixture.Text("Profiles_CreateNewCmd"));
-        var editor = await AppFixture.OnMainAsync(() => AppFixture.Shown<EditProfileView>(page).Single());
-        await AppFixture.TypeAsync(editor, "ProfileNameEntry", name);
-        return editor;
+        await AppFixture.PressAsync(page, "save_white_24dp");
+        await AppFixture.PressAsync(page, "undo_white_24dp");
+        await AppFixture.WaitForAsync(() => ((System.Collections.IEnumerable)((dynamic)page.BindingContext).Profiles).Cast<dynamic>().Any(p => p.ProfileName == name));
     }
 
     private static async Task<EditProfileView> CreatePincodeAsync(Page page, string name, string masterCode = "9080705555")
     {
-        var editor = await CreateAsync(page, name);
+        var editor = await AppFixture.CreateProfileAsync(page, name);
         await AppFixture.TypeAsync(editor, "MasterCodeEntry", masterCode);
         await AppFixture.TypeAsync(editor, "NewMasterCodeEntry", "24680");
         await AppFixture.TypeAsync(editor, "EmergencyCodeEntry", "13579");
@@ -87,10 +87,8 @@ public class ProfileTests(AppFixture app)
         foreach (var n in new[] { name, other })
         {
             await CreatePincodeAsync(page, n);
-            await AppFixture.PressAsync(page, "save_white_24dp");
-            await AppFixture.PressAsync(page, "undo_white_24dp");
+            await SaveAndCloseAsync(page, n);
         }
-        await AppFixture.WaitForAsync(() => ((ProfilesBaseViewModel)page.BindingContext).Profiles.Any(p => p.ProfileName == other));
 
         await RunAsync(page, c => c.ItemTappedCommand, await RowAsync(page, name));
         var editor = await AppFixture.OnMainAsync(() => AppFixture.Shown<EditProfileView>(page).Single());
@@ -115,9 +113,7 @@ public class ProfileTests(AppFixture app)
         string name = NewName();
         var page = await app.OpenAsync<ProfilesPincodePage>("//start/pincode/profile");
         await CreatePincodeAsync(page, name);
-        await AppFixture.PressAsync(page, "save_white_24dp");
-        await AppFixture.PressAsync(page, "undo_white_24dp");
-        await AppFixture.WaitForAsync(() => ((ProfilesBaseViewModel)page.BindingContext).Profiles.Any(p => p.ProfileName == name));
+        await SaveAndCloseAsync(page, name);
         var row = (ProfileViewModel)await RowAsync(page, name);
 
         await RunAsync(page, c => c.ItemLongTappedCommand, row);
@@ -144,12 +140,10 @@ public class ProfileTests(AppFixture app)
     {
         string name = NewName();
         var page = await app.OpenAsync<ProfilesFingerprintPage>("//start/fingerprint/profile");
-        await CreateAsync(page, name);
-        await AppFixture.PressAsync(page, "save_white_24dp");
-        await AppFixture.PressAsync(page, "undo_white_24dp");
-        await AppFixture.WaitForAsync(() => ((ProfilesBaseViewModel)page.BindingContext).Profiles.Any(p => p.ProfileName == name));
+        await AppFixture.CreateProfileAsync(page, name);
+        await SaveAndCloseAsync(page, name);
 
-        var editor = await CreateAsync(page, name);
+        var editor = await AppFixture.CreateProfileAsync(page, name);
         await AppFixture.PressAsync(page, "save_white_24dp");
 
         Assert.Equal(AppFixture.Text("EditProfile_ValidateProfileNameExists"), await AppFixture.OnMainAsync(() => ((ProfileViewModel)editor.BindingContext).ProfilNameValidationText));
@@ -162,7 +156,7 @@ public class ProfileTests(AppFixture app)
     {
         string name = NewName();
         var page = await app.OpenAsync<ProfilesNfcPage>("//start/nfc/profile");
-        var editor = await CreateAsync(page, name);
+        var editor = await AppFixture.CreateProfileAsync(page, name);
         await AppFixture.TypeAsync(editor, "PasswordEntry", "secret1");
         await AppFixture.TypeAsync(editor, "RepeatPasswordEntry", "secret2");
         var profile = await AppFixture.OnMainAsync(() => (VertoProfileViewModel)editor.BindingContext);
@@ -171,12 +165,10 @@ public class ProfileTests(AppFixture app)
         Assert.DoesNotContain(name, await NamesAsync(page));
 
         await AppFixture.TypeAsync(editor, "RepeatPasswordEntry", "secret1");
-        await AppFixture.PressAsync(page, "save_white_24dp");
-        await AppFixture.PressAsync(page, "undo_white_24dp");
-        await AppFixture.WaitForAsync(() => ((VertoProfilesBaseViewModel)page.BindingContext).Profiles.Any(p => p.ProfileName == name));
+        await SaveAndCloseAsync(page, name);
         string projectId = await AppFixture.OnMainAsync(() => profile.ProjectId);
         Assert.Equal(8, projectId.Length);
-        var next = await CreateAsync(page, NewName());
+        var next = await AppFixture.CreateProfileAsync(page, NewName());
         await AppFixture.WaitForAsync(() => ((VertoProfileViewModel)next.BindingContext).ProjectId == projectId);
         await AppFixture.PressAsync(page, "undo_white_24dp");
 
@@ -192,13 +184,11 @@ public class ProfileTests(AppFixture app)
     {
         string name = NewName();
         var page = await app.OpenAsync<ProfilesNfcPage>("//start/nfc/profile");
-        var editor = await CreateAsync(page, name);
+        var editor = await AppFixture.CreateProfileAsync(page, name);
         await AppFixture.TypeAsync(editor, "PasswordEntry", "secret1");
         await AppFixture.TypeAsync(editor, "RepeatPasswordEntry", "secret1");
-        await AppFixture.PressAsync(page, "save_white_24dp");
-        await AppFixture.PressAsync(page, "undo_white_24dp");
+        await SaveAndCloseAsync(page, name);
         var viewModel = await AppFixture.OnMainAsync(() => (VertoProfilesBaseViewModel)page.BindingContext);
-        await AppFixture.WaitForAsync(() => viewModel.Profiles.Any(p => p.ProfileName == name));
 
         var installationTest = await AppFixture.OnMainAsync(() => viewModel.Profiles[0]);
         await RunAsync(page, c => c.ItemLongTappedCommand, installationTest);
@@ -214,7 +204,7 @@ public class ProfileTests(AppFixture app)
     public async Task BackLeavesTheEditorAndCancelLeavesTheSend()
     {
         var page = await app.OpenAsync<ProfilesFingerprintPage>("//start/fingerprint/profile");
-        await CreateAsync(page, NewName());
+        await AppFixture.CreateProfileAsync(page, NewName());
         Assert.Equal("CreateProfile", await StateAsync(page));
 
         await app.Phone.BackAsync();

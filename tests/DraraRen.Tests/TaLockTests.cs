@@ -9,14 +9,6 @@ namespace DraraRen.Tests;
 [Collection("App")]
 public class TaLockTests(AppFixture app)
 {
-    private static async Task<EditProfileView> NewProfileAsync(Page page, string name)
-    {
-        await AppFixture.PressAsync(page, AppFixture.Text("Profiles_CreateNewCmd"));
-        var editor = await AppFixture.OnMainAsync(() => AppFixture.Shown<EditProfileView>(page).Single());
-        await AppFixture.TypeAsync(editor, "ProfileNameEntry", name);
-        return editor;
-    }
-
     private static Task<NfcSendConfigViewModel> SenderOf(Page page)
         => AppFixture.OnMainAsync(() => (NfcSendConfigViewModel)((dynamic)page.BindingContext).NfcSendConfigViewModel);
 
@@ -36,7 +28,7 @@ public class TaLockTests(AppFixture app)
     private async Task<ProfilesPincodePage> SavedPincodeProfileAsync(string name, string masterCode)
     {
         var page = await app.OpenAsync<ProfilesPincodePage>("//start/pincode/profile");
-        var editor = await NewProfileAsync(page, name);
+        var editor = await AppFixture.CreateProfileAsync(page, name);
         await AppFixture.TypeAsync(editor, "MasterCodeEntry", masterCode);
         await AppFixture.TypeAsync(editor, "NewMasterCodeEntry", "24680");
         await AppFixture.TypeAsync(editor, "EmergencyCodeEntry", "13579");
@@ -79,7 +71,7 @@ public class TaLockTests(AppFixture app)
     {
         var taLock = new TaLock(ProfileType.Fingerprint);
         var page = await app.OpenAsync<ProfilesFingerprintPage>("//start/fingerprint/profile");
-        var editor = await NewProfileAsync(page, "Office");
+        var editor = await AppFixture.CreateProfileAsync(page, "Office");
         await AppFixture.OnMainAsync(() => ((ProfileViewModel)editor.BindingContext).FingerprintOperatingMode = FingerprintOperatingModeType.Shared);
         await AppFixture.CheckAsync(editor, AppFixture.Text("EditProfile_off"));
         await AppFixture.PressAsync(page, "save_white_24dp");

@@ -29,9 +29,7 @@ public class VertoLockTests(AppFixture app)
     private async Task<(ProfilesNfcPage, EditProfileView)> SavedProfileAsync(string name, string projectId, string password = Password, string repeat = Password)
     {
         var page = await app.OpenAsync<ProfilesNfcPage>("//start/nfc/profile");
-        await AppFixture.PressAsync(page, AppFixture.Text("Profiles_CreateNewCmd"));
-        var editor = await AppFixture.OnMainAsync(() => AppFixture.Shown<EditProfileView>(page).Single());
-        await AppFixture.TypeAsync(editor, "ProfileNameEntry", name);
+        var editor = await AppFixture.CreateProfileAsync(page, name);
         await AppFixture.TypeAsync(editor, "PasswordEntry", password);
         await AppFixture.TypeAsync(editor, "RepeatPasswordEntry", repeat);
         await AppFixture.OnMainAsync(() => editor.FindByName<Id8EntryView>("ProjectIdEntry").Text = projectId);
