@@ -80,9 +80,17 @@ namespace Microsoft.Maui.StandIn
             return window;
         }
 
-        /// <summary>What Shell's renderer does on a phone: creates the page of the current content.</summary>
+        /// <summary>
+        /// What Shell's renderer does on a phone: creates the page of the current content and shows
+        /// it, so that content and page appear, again too when another flyout entry was shown between.
+        /// </summary>
         private static void CreateCurrentPage(Shell shell)
-            => (shell.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
+        {
+            if (shell.CurrentItem?.CurrentItem?.CurrentItem is not ShellContent content)
+                return;
+            ((IShellContentController)content).GetOrCreateContent();
+            typeof(BaseShellItem).GetMethod("SendAppearing", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(content, null);
+        }
 
         public static void Show(string text)
         {

@@ -30,6 +30,20 @@ public class StartTests(AppFixture app)
         Assert.IsType<ProfilesFingerprintPage>(await AppFixture.OnMainAsync(() => app.Phone.CurrentPage));
     }
 
+    [Fact]
+    public async Task APageShownAgainFromTheFlyoutAppearsAndIsStoredAsTheLastRoute()
+    {
+        var about = await app.OpenAsync<AboutPage>("//about");
+        int appearing = 0;
+        await AppFixture.OnMainAsync(() => about.Appearing += (sender, e) => appearing++);
+
+        await app.Phone.GoToAsync("//description");
+        await app.Phone.GoToAsync("//about");
+
+        await AppFixture.WaitForAsync(() => Microsoft.Maui.Storage.Preferences.Default.Get(App.LastRouteKey, "") == "//about");
+        Assert.Equal(1, await AppFixture.OnMainAsync(() => appearing));
+    }
+
     [Theory]
     [InlineData("//start/pincode/profile", typeof(ProfilesPincodePage))]
     [InlineData("//start/pincode/manualconfig", typeof(ManualConfigPincodePage))]
