@@ -156,6 +156,8 @@ namespace DraraRen
 
             if (detectedTag != null)
             {
+                // Taken once, so a later resume does not hand on the same stale tag again.
+                Intent.RemoveExtra(NfcAdapter.ExtraTag);
                 (_nfcService as NfcVService).DetectedTag = detectedTag;
             }
         }
@@ -198,8 +200,7 @@ namespace DraraRen
         {
         }
 
-        // Only logs the cause extra (0 if absent); it is created but never registered in this
-        // activity.
+        // Only logs the cause extra (0 if absent); registered in OnCreate for BROADCAST_ACTION.
         public class RfidServiceBroadcastReceiver : BroadcastReceiver
         {
             public override void OnReceive(Context? context, Intent? intent)

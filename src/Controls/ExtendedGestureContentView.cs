@@ -45,20 +45,29 @@ internal class ExtendedGestureContentView : Microsoft.Maui.Controls.ContentView
         set => SetValue(LongClickCommandParameterProperty, value);
     }
 
+#if ANDROID
+    private static bool _touchMapped;
+#endif
+
     public ExtendedGestureContentView()
     {
-        // The handler mapper is shared by every ContentView, so the key is made unique to keep one
-        // mapping per instance instead of replacing earlier ones.
+        // The handler mapper is shared by every ContentView, so one mapping is added for all
+        // instances, once, and it holds no instance.
 #if ANDROID
-        ContentViewHandler.Mapper.AppendToMapping("MyCustomization" + Guid.NewGuid().ToString(), (handler, view) =>
+        if (_touchMapped)
+        {
+            return;
+        }
+        _touchMapped = true;
+        ContentViewHandler.Mapper.AppendToMapping("MyCustomization", (handler, view) =>
         {
             handler.PlatformView.Touch += (sender, e) =>
             {
-                // The mapping runs for all ContentView handlers, so only touches on this instance
+                // The mapping runs for all ContentView handlers, so only touches on these views
                 // are handled.
-                if (view == this)
+                if (view is ExtendedGestureContentView gestureView)
                 {
-                    PlatformView_Touch(sender, e);
+                    gestureView.PlatformView_Touch(sender, e);
                 }
             };
         });

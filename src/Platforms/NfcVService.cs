@@ -96,7 +96,8 @@ namespace DraraRen.Platforms
                     _detectedTag = null;
                     // A new completion source is made only when the tag is cleared. Once a tag is
                     // set, later waits in GetDetectedTagAsync end at once until DetectedTag is set
-                    // to null again.
+                    // to null again. A wait still pending on the old source ends with no tag.
+                    _tagTCS.TrySetResult(null);
                     _tagTCS = new TaskCompletionSource<Tag>();
                 }
             }
@@ -325,8 +326,8 @@ namespace DraraRen.Platforms
         private async Task<Tag> GetDetectedTagAsync()
         {
             // A tag whose NfcV handle is no longer connected is dropped, so a fresh tag is looked
-            // for.
-            if (!CheckIfTagIsConnected())
+            // for. A tag that has no handle yet is kept.
+            if (GetNfcVTech() != null && !CheckIfTagIsConnected())
             {
                 DetectedTag = null;
             }
@@ -345,6 +346,8 @@ namespace DraraRen.Platforms
                 }
                 if (intentTag != null)
                 {
+                    // Taken once: the launching intent keeps its tag, which is stale afterwards.
+                    mainActivity.Intent.RemoveExtra(NfcAdapter.ExtraTag);
                     DetectedTag = intentTag;
                 }
                 // If the launching intent already carried a tag, the source is already completed

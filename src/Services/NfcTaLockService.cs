@@ -382,20 +382,19 @@ namespace DraraRen.Services
                 //force break
                 var traceString = Log.GetLogHistory();
                 // Asks the ST25 service to abort whatever it is doing so the running task ends and
-                // releases the semaphore; it is called twice with a 3000 ms wait each, so this
-                // path can block for up to 6 seconds.
+                // releases the semaphore; it is called up to twice with a 3000 ms wait each, so
+                // this path can block for up to 6 seconds.
                 _st25Service.BreakAllAndCancel();
 
                 loop = await _sync.WaitAsync(3000);
 
-                _st25Service.BreakAllAndCancel();
-                loop = await _sync.WaitAsync(3000);
-
-                // Set to true whatever the two waits returned, so the task always runs after a
-                // forced break; the else branch that throws is then reached only if this line
-                // changes. If the waits failed, two tasks can hold the slot at once and Release
-                // below can raise the count above its maximum of 1.
-                loop = true;
+                // The second break and wait run only while the slot is still taken; if both waits
+                // fail, the else branch below reports that NFC is in use.
+                if (!loop)
+                {
+                    _st25Service.BreakAllAndCancel();
+                    loop = await _sync.WaitAsync(3000);
+                }
             }
 
             if (loop)
@@ -571,12 +570,12 @@ namespace DraraRen.Services
             {
                 ErrorCode = context?.ErrorCode ?? -1,
                 RequiredTries = _st25Service.UsedTries,
-                ErrorMessage = context.ErrorCode switch
+                ErrorMessage = (context?.ErrorCode ?? -1) switch
                 {
                     240 => PrisaRiaResUi.Get("Error_WrongMastercode"),
                     241 => PrisaRiaResUi.Get("Error_LockNotOpen"),
                     0 => string.Empty,
-                    _ => string.Format(PrisaRiaResUi.Get("Error_CommonError"), context.ErrorCode),
+                    var errorCode => string.Format(PrisaRiaResUi.Get("Error_CommonError"), errorCode),
                 }
             };
         }

@@ -322,7 +322,7 @@ public class NfcVertoLockService : INfcVertoLockService
 
     /// <summary>
     /// Waits up to 1 s for the previous exchange; if that fails it forces the ST25 layer to abort
-    /// and then continues even when the lock was still not freed.
+    /// and waits again, and reports that NFC is in use when the lock was still not freed.
     /// </summary>
     private async Task ExecuteTaskSynchronizedAsync(Func<Task> nfcTaskToExecute, IProcessorReportInterface processorInterface, int retries = MaximumRetries)
     {
@@ -333,11 +333,11 @@ public class NfcVertoLockService : INfcVertoLockService
             string logHistory = Log.GetLogHistory();
             _st25Service.BreakAllAndCancel();
             gotLock = await _sync.WaitAsync(3000);
-            _st25Service.BreakAllAndCancel();
-            gotLock = await _sync.WaitAsync(3000);
-            // From here on gotLock is always true, so the NfcException branch below is never
-            // reached.
-            gotLock = true;
+            if (!gotLock)
+            {
+                _st25Service.BreakAllAndCancel();
+                gotLock = await _sync.WaitAsync(3000);
+            }
         }
 
         if (gotLock)
@@ -351,8 +351,6 @@ public class NfcVertoLockService : INfcVertoLockService
             }
             finally
             {
-                // Released even when gotLock was forced, which can push the semaphore count above
-                // one.
                 _sync.Release();
                 Log.Base.d("ExecuteTaskSynchronizedAsync: Release: ", _sync.CurrentCount);
             }
@@ -463,6 +461,11 @@ public class NfcVertoLockService : INfcVertoLockService
     /// </summary>
     private NfcVertoLockResultInfo CreateResultInfo(VertoSessionContext context)
     {
+        // No context when the task never ran, e.g. cancelled before the first try.
+        if (context == null)
+        {
+            return new NfcVertoLockResultInfo { ErrorCode = -1, RequiredTries = _st25Service.UsedTries, ErrorMessage = string.Empty };
+        }
         NfcVertoLockResultInfo lockResultInfo = new NfcVertoLockResultInfo
         {
             ErrorCode = context?.ErrorCode ?? -1,

@@ -41,11 +41,11 @@ public class ProfileService : IProfileService
         lock (_lock)
         {
             _profilesDict.TryGetValue(profileType, out profiles);
-        }
 
-        return profiles == null
-            ? new List<ProfileData>().AsReadOnly()
-            : profiles.OrderBy(item => item?.Name).ToList().AsReadOnly();
+            return profiles == null
+                ? new List<ProfileData>().AsReadOnly()
+                : profiles.OrderBy(item => item?.Name).ToList().AsReadOnly();
+        }
     }
 
     public async Task AddOrUpdateProfileAsync(ProfileType profileType, ProfileData profile)
@@ -93,10 +93,11 @@ public class ProfileService : IProfileService
     }
 
     /// <summary>
-    /// Does not await loading, so it can run before the dictionary is filled.
+    /// Waits for loading like the other members, so the dictionary is filled.
     /// </summary>
     public bool ExistsProfileId(ProfileType currentProfileType, ProfileData profile)
     {
+        _loadDataTask.Wait();
         lock (_lock)
         {
             _profilesDict.TryGetValue(currentProfileType, out List<ProfileData> profiles);
@@ -139,9 +140,10 @@ public class ProfileService : IProfileService
         List<ProfileData> profiles = null;
         lock (_lock)
         {
-            // The list is passed to serialization outside the lock, so a concurrent change can
-            // race with the save.
+            // A copy is serialized outside the lock, so a concurrent change cannot race with the
+            // save.
             _profilesDict.TryGetValue(profileType, out profiles);
+            profiles = profiles?.ToList();
         }
 
         if (profiles is not null)

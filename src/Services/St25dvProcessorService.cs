@@ -130,7 +130,7 @@ public class St25dvProcessorService : ISt25dvProcessorService
         catch (Exception exception)
         {
             Log.Communication.i([TAG, "FAILED", exception]);
-            _nfcService.ReportFailureToOS(exception.Message);
+            await _nfcService.ReportFailureToOS(exception.Message);
             throw;
         }
         finally

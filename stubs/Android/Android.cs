@@ -151,6 +151,8 @@ namespace Android.Content
             => GetParcelableExtra(name) is { } value && clazz.Type.IsInstanceOfType(value) ? value : null;
 
         public int GetIntExtra(string name, int defaultValue) => _extras.GetValueOrDefault(name) is int value ? value : defaultValue;
+
+        public void RemoveExtra(string name) => _extras.Remove(name);
     }
 
     public class IntentFilter : Java.Lang.Object

@@ -1,6 +1,8 @@
 using System.Globalization;
 using DraraRen.Base;
+using DraraRen.Interfaces;
 using DraraRen.Model;
+using DraraRen.Services;
 using DraraRen.Services.Cryptography;
 using DraraRen.Services.Protocol;
 using DraraRen.ViewModels;
@@ -125,6 +127,72 @@ public class RulesTests
         Assert.Equal(0x10, app.ErrorCode);
         Assert.Throws<TaException>(() => Packet0x8XDefaultResponse.ReadResponse(app, answer, 1));
         Assert.Equal(VertoFrame.MacLength + 2, status.Length);
+    }
+
+    [Fact]
+    public void ALockInfoReadsItsBitsFromTheFirstByteOn()
+    {
+        byte[] answer = new byte[Packet0x12LockInfoAndStatusResponse.EstimatedMinLength];
+        answer[0] = 0x12;
+        answer[320] = 0b0100_0000;
+        answer[321] = 0b1000_0000;
+        var context = new TaSessionContext();
+
+        Packet0x12LockInfoAndStatusResponse.ReadAndUpdateContext(answer, context);
+
+        Assert.Equal((BatteryLevel.Low, DoorState.Open), (context.LockInfo.BatteryLevel, context.LockInfo.DoorState));
+    }
+
+    /// <summary>A phone whose wait for a lock ends only when the test lets it, whatever is cancelled.</summary>
+    private sealed class HeldNfc : INfcVService
+    {
+        public TaskCompletionSource Found { get; } = new();
+        public bool SentStatusByteInResult => true;
+        public Task<byte[]> TransmitAsync(byte flagAdd, byte cmd, byte[] data) => throw new IOException("No lock");
+        public byte[] GetTagId() => [];
+        public void Cancel() { }
+        public string Step1Text { get; set; }
+        public string Step2Text { get; set; }
+        public string StepSuccessText { get; set; }
+        public Task OpenAsync() => Found.Task;
+    }
+
+    [Fact]
+    public async Task ASendCancelledAsTheLockIsFoundEndsWithoutALockAnswer()
+    {
+        var nfc = new HeldNfc();
+        nfc.Found.SetResult();
+        var st25 = new St25dvProcessorService(nfc);
+        var ta = new NfcTaLockService(st25);
+        var verto = new NfcVertoLockService(st25);
+
+        var taResult = await ta.SendCommandAsync(CommandType.AddUser, new ProfileData { ProfileType = ProfileType.Fingerprint },
+            new ProcessorReportInterface((state, msg) => { if (state == ProcessState.TagFound) ta.Cancel(); }));
+        var vertoResult = await verto.SendCommandAsync(CommandType.Open, new ProfileData { ProfileType = ProfileType.Nfc },
+            new ProcessorReportInterface((state, msg) => { if (state == ProcessState.TagFound) verto.Cancel(); }, percent => { }));
+
+        Assert.Equal((-1, -1), (taResult.ErrorCode, vertoResult.ErrorCode));
+    }
+
+    [Fact]
+    public async Task ASendWhileTheLockServiceIsStillHeldReportsNfcInUse()
+    {
+        var nfc = new HeldNfc();
+        var st25 = new St25dvProcessorService(nfc);
+        var ta = new NfcTaLockService(st25);
+        var verto = new NfcVertoLockService(st25);
+        var processor = new ProcessorReportInterface((state, msg) => { }, percent => { });
+        var profile = new ProfileData { ProfileType = ProfileType.Nfc };
+        Task[] Send() => [ta.SendCommandAsync(CommandType.AddUser, profile, processor), verto.SendCommandAsync(CommandType.Open, profile, processor)];
+        var first = Send();
+
+        foreach (var second in Send())
+            Assert.Equal(PrisaRiaResUi.Get("NFC_Error_CurrentlyInUse"), (await Assert.ThrowsAsync<NfcException>(() => second.WaitAsync(TimeSpan.FromSeconds(15)))).Message);
+
+        ta.Cancel();
+        verto.Cancel();
+        nfc.Found.SetResult();
+        await Task.WhenAll(first);
     }
 
     [Fact]

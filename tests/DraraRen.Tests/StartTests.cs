@@ -135,4 +135,39 @@ public class StartTests(AppFixture app)
         Assert.Equal([0x22, 0xAD, 0x02, .. tag.Id, 0x0D], tag.ReceivedCommands.Last());
         await nfc.CloseAsync();
     }
+
+    [Fact]
+    public async Task ALockFoundBeforeTheWaitOrByIntentIsTakenAndADroppedWaitEnds()
+    {
+        var nfc = (NfcVService)ServiceResolver.GetService<INfcVService>();
+        await AppFixture.OnMainAsync(() => nfc.Cancel());
+        static Tag NewTag() => new St25dvTag(new TaLock(Model.ProfileType.Fingerprint)).CreateTag();
+
+        // Held to the phone before the send waits for it.
+        var held = NewTag();
+        await AppFixture.OnMainAsync(() => NfcAdapter.Default.Discover(held));
+        await Host.Phone.MainThread.Invoke(() => nfc.OpenAsync()).WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Same(held, nfc.DetectedTag);
+
+        // Before Android 13, a tag reaching the running activity by a new intent.
+        var sdk = Android.OS.Build.VERSION.SdkInt;
+        Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.S;
+        try
+        {
+            var byIntent = NewTag();
+            await AppFixture.OnMainAsync(() => app.Phone.Activity.PerformNewIntent(new Android.Content.Intent(NfcAdapter.ActionTagDiscovered).PutExtra(NfcAdapter.ExtraTag, byIntent)));
+            Assert.Same(byIntent, nfc.DetectedTag);
+        }
+        finally
+        {
+            Android.OS.Build.VERSION.SdkInt = sdk;
+        }
+        await nfc.CloseAsync();
+
+        // A wait whose tag is dropped ends with its error.
+        var open = Host.Phone.MainThread.Invoke(() => nfc.OpenAsync());
+        await Task.Delay(300);
+        await AppFixture.OnMainAsync(() => nfc.BreakAll());
+        await Assert.ThrowsAsync<NfcException>(() => open.WaitAsync(TimeSpan.FromSeconds(5)));
+    }
 }

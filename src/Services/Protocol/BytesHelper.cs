@@ -163,8 +163,8 @@ namespace DraraRen.Services.Protocol
 
         /// <summary>
         /// Counts bit positions from the most significant bit of the first byte, while BitArray
-        /// numbers from the least significant bit of the first byte, hence the mirrored index; bit1
-        /// is weighted 1 and bit2 is weighted 2.
+        /// numbers from the least significant bit of each byte, hence the index mirrored within its
+        /// byte; bit1 is weighted 1 and bit2 is weighted 2.
         /// </summary>
         public static byte GetValueFromBitsToByte(byte[] src, int pos, int length)
         {
@@ -179,12 +179,12 @@ namespace DraraRen.Services.Protocol
             BitArray bits = new BitArray(src);
             bool bit1 = false;
             bool bit2 = false;
-            int pos1 = (src.Length * 8) - pos - 1;
+            int pos1 = (pos / 8 * 8) + 7 - (pos % 8);
             bit1 = bits.Get(pos1);
             if (length > 1)
             {
 
-                int pos2 = (src.Length * 8) - pos - 2;
+                int pos2 = ((pos + 1) / 8 * 8) + 7 - ((pos + 1) % 8);
                 bit2 = bits.Get(pos2);
             }
 

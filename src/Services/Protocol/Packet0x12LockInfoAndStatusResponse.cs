@@ -16,6 +16,11 @@ namespace DraraRen.Services.Protocol
 
         public static void ReadAndUpdateContext(byte[] rcvData, TaSessionContext context)
         {
+            if (rcvData.Length < EstimatedMinLength)
+            {
+                throw new TaException("Invalid Length: Estimated: " + EstimatedMinLength + " Length: " + rcvData.Length);
+            }
+
             if (rcvData[0] != InitialByte)
             {
                 throw new TaException("Invalid initial byte for expected data: " + InitialByte);
