@@ -122,6 +122,8 @@ public class AboutViewModel : BaseViewModel
                 if (diff < TimeSpan.FromSeconds(RequiredTabMaxTimeInSec))
                 {
                     doActivate = true;
+                    // Counting starts again, so further taps do not activate it once more.
+                    _dateList.Clear();
                 }
             }
         }

@@ -93,18 +93,19 @@ public class DocumentBaseViewModel : BaseViewModel
     /// </summary>
     private string RemoveLinks(string htmlContent)
     {
-        while (htmlContent.Contains("<a", StringComparison.OrdinalIgnoreCase))
+        // "<a " and "</a>", so tags such as <abbr>, <address> or <aside> stay.
+        while (htmlContent.Contains("<a ", StringComparison.OrdinalIgnoreCase))
         {
-            var linkStart = htmlContent.IndexOf("<a", 0, StringComparison.OrdinalIgnoreCase);
+            var linkStart = htmlContent.IndexOf("<a ", 0, StringComparison.OrdinalIgnoreCase);
             // Assumes every <a has a later >; without one IndexOf returns -1 and Substring(0)
             // keeps the whole text again.
             var linkStartEnd = htmlContent.IndexOf(">", linkStart, StringComparison.OrdinalIgnoreCase);
             htmlContent = htmlContent.Substring(0, linkStart) + htmlContent.Substring(linkStartEnd + ">".Length);
         }
 
-        while (htmlContent.Contains("</a", StringComparison.OrdinalIgnoreCase))
+        while (htmlContent.Contains("</a>", StringComparison.OrdinalIgnoreCase))
         {
-            var linkStart = htmlContent.IndexOf("</a", 0, StringComparison.OrdinalIgnoreCase);
+            var linkStart = htmlContent.IndexOf("</a>", 0, StringComparison.OrdinalIgnoreCase);
             var linkStartEnd = htmlContent.IndexOf(">", linkStart, StringComparison.OrdinalIgnoreCase);
             htmlContent = htmlContent.Substring(0, linkStart) + htmlContent.Substring(linkStartEnd + ">".Length);
         }

@@ -20,6 +20,7 @@ namespace DraraRen.ViewModels
 
         private string _currentState;
         private string _autoRestartId = "";
+        private int _runNumber;
         private NfcResult _nfcResult = NfcResult.None;
         private ProfileData? _profile;
         private CommandType _commandType = CommandType.None;
@@ -177,25 +178,28 @@ namespace DraraRen.ViewModels
             _autoRestart = true;
             _autoRestartId = Guid.NewGuid().ToString();
             _restartDelegate = StartSendCommandInternal;
-            // Cancelling here may make the previous transfer fail or return. Its error handling
-            // checks IsCanceled, but InitTextAndData in the new run resets that flag, so a late
-            // result from the old transfer can still reach StateReceived.
+            // Cancelling here may make the previous transfer fail or return, at once or late. Its
+            // run number is replaced first, so its result is dropped, although InitTextAndData in
+            // the new run resets IsCanceled.
+            _runNumber++;
             _nfcLockService.Cancel();
 
             StartSendCommandInternal();
         }
 
         /// <summary>
-        /// Sends the saved profile. _commandType keeps whatever value an earlier StartSendCommand
-        /// left, and GetFlowType reads it for fingerprint profiles.
+        /// Sends the saved profile. _commandType is reset, so GetFlowType does not read a command
+        /// an earlier StartSendCommand left for fingerprint profiles.
         /// </summary>
         public void StartSendProfile(ProfileData profile)
         {
             _profile = profile;
+            _commandType = CommandType.None;
 
             _autoRestart = true;
             _autoRestartId = Guid.NewGuid().ToString();
             _restartDelegate = StartSendProfileInternal;
+            _runNumber++;
             _nfcLockService.Cancel();
 
             StartSendProfileInternal();
@@ -204,10 +208,12 @@ namespace DraraRen.ViewModels
         public void StartSendManuellProfile(ProfileData profile)
         {
             _profile = profile;
+            _commandType = CommandType.None;
 
             _autoRestart = true;
             _autoRestartId = Guid.NewGuid().ToString();
             _restartDelegate = StartSendManuellProfileInternal;
+            _runNumber++;
             _nfcLockService.Cancel();
 
             StartSendManuellProfileInternal();
@@ -221,6 +227,8 @@ namespace DraraRen.ViewModels
         private void StartSendCommandInternal()
         {
             this.InitTextAndData();
+            // A run started later replaces this number; this run's result is then stale.
+            var runNumber = ++_runNumber;
 
             MainThread.BeginInvokeOnMainThread(async () =>
             {
@@ -231,6 +239,8 @@ namespace DraraRen.ViewModels
                     _isWorking = true;
 
                     var result = await _nfcLockService.SendCommandAsync(_commandType, _profile, _processor);
+                    if (runNumber != _runNumber)
+                        return;
 
                     if (result.HasError && !this.IsCanceled)
                         this.StateReceived(ProcessState.Error, result.ErrorMessage);
@@ -245,7 +255,7 @@ namespace DraraRen.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    if(!this.IsCanceled)
+                    if(!this.IsCanceled && runNumber == _runNumber)
                     {
                         DraraRen.Base.Log.Base.e(ex);
                         this.StateReceived(ProcessState.Error, ex.Message);
@@ -253,7 +263,8 @@ namespace DraraRen.ViewModels
                 }
                 finally
                 {
-                    _isWorking = false;
+                    if (runNumber == _runNumber)
+                        _isWorking = false;
                 }
             });
         }
@@ -261,6 +272,8 @@ namespace DraraRen.ViewModels
         private void StartSendProfileInternal()
         {
             this.InitTextAndData();
+            // A run started later replaces this number; this run's result is then stale.
+            var runNumber = ++_runNumber;
 
             MainThread.BeginInvokeOnMainThread(async () =>
             {
@@ -269,6 +282,8 @@ namespace DraraRen.ViewModels
                     _isWorking = true;
 
                     var result = await _nfcLockService.SendProfileDataAsync(_profile, _processor);
+                    if (runNumber != _runNumber)
+                        return;
 
                     if (result.HasError && !this.IsCanceled)
                         this.StateReceived(ProcessState.Error, result.ErrorMessage);
@@ -282,7 +297,7 @@ namespace DraraRen.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    if (!this.IsCanceled)
+                    if (!this.IsCanceled && runNumber == _runNumber)
                     {
                         DraraRen.Base.Log.Base.e(ex);
                         this.StateReceived(ProcessState.Error, ex.Message);
@@ -290,7 +305,8 @@ namespace DraraRen.ViewModels
                 }
                 finally
                 {
-                    _isWorking = false;
+                    if (runNumber == _runNumber)
+                        _isWorking = false;
                 }
             });
         }
@@ -298,6 +314,8 @@ namespace DraraRen.ViewModels
         private void StartSendManuellProfileInternal()
         {
             this.InitTextAndData();
+            // A run started later replaces this number; this run's result is then stale.
+            var runNumber = ++_runNumber;
 
             MainThread.BeginInvokeOnMainThread(async () =>
             {
@@ -306,6 +324,8 @@ namespace DraraRen.ViewModels
                     _isWorking = true;
 
                     var result = await _nfcLockService.SendManuellProfileDataAsync(_profile, _processor);
+                    if (runNumber != _runNumber)
+                        return;
 
                     if (result.HasError && !this.IsCanceled)
                         this.StateReceived(ProcessState.Error, result.ErrorMessage);
@@ -319,7 +339,7 @@ namespace DraraRen.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    if (!this.IsCanceled)
+                    if (!this.IsCanceled && runNumber == _runNumber)
                     {
                         DraraRen.Base.Log.Base.e(ex);
                         this.StateReceived(ProcessState.Error, ex.Message);
@@ -327,7 +347,8 @@ namespace DraraRen.ViewModels
                 }
                 finally
                 {
-                    _isWorking = false;
+                    if (runNumber == _runNumber)
+                        _isWorking = false;
                 }
             });
         }
@@ -507,10 +528,9 @@ namespace DraraRen.ViewModels
                             _restartDelegate?.Invoke();
                     };
 
-                    // Task.Run pushes the restart off the UI continuation. The Start*Internal
-                    // methods marshal their NFC work back with BeginInvokeOnMainThread, but
-                    // InitTextAndData and the step texts are set from the worker thread.
-                    Task.Run(a);
+                    // Runs on the main thread, as the rest of this continuation, so InitTextAndData
+                    // sets the bound texts there and a cancel cannot slip in between.
+                    a();
                 });
             }
             else
@@ -532,7 +552,7 @@ namespace DraraRen.ViewModels
                             _restartDelegate?.Invoke();
                     };
 
-                    Task.Run(a);
+                    a();
                 });
 
             // This is raised at once on success and does not wait for the dialog or the delay

@@ -115,7 +115,7 @@ namespace DraraRen.ViewModels
             Profiles.CollectionChanged += Profiles_CollectionChanged;
 
             // Loading starts without blocking construction. It runs again on every appearing.
-            Task.Run(LoadProfilesAsync); // load initial data
+            _ = LoadProfilesAsync(); // load initial data
         }
 
         private void Profiles_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -151,7 +151,7 @@ namespace DraraRen.ViewModels
         public override void ExecuteOnAppearing()
         {
             base.ExecuteOnAppearing();
-            Task.Run(LoadProfilesAsync);
+            _ = LoadProfilesAsync();
             CurrentState = StateKey.ProfileList;
         }
 
@@ -443,9 +443,8 @@ namespace DraraRen.ViewModels
         {
             try
             {
-                // Profiles are reloaded from background tasks (constructor, appearing) and after a
-                // save or delete. The lock keeps one clear-and-refill from interleaving with
-                // another.
+                // Profiles are reloaded on the UI thread (constructor, appearing) and after a save
+                // or delete. The lock keeps one clear-and-refill from interleaving with another.
                 lock (_lockProfiles)
                 {
                     Profiles.Clear();

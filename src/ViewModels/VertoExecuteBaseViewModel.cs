@@ -138,10 +138,9 @@ public abstract class VertoExecuteBaseViewModel : BaseViewModel, IBackNavigation
         SelectedProfile = null;
 
         Log.d("ExecuteOnAppearing - loading profiles");
-        // Loading runs on a thread-pool thread and is not awaited. Profiles and SelectedProfile
-        // are therefore changed off the UI thread, and errors end up in the catch of
-        // LoadProfilesImpl.
-        _ = Task.Run(LoadProfilesAsync);
+        // Loading is not awaited. It continues on the UI thread, which changes Profiles and
+        // SelectedProfile, and errors end up in the catch of LoadProfilesImpl.
+        _ = LoadProfilesAsync();
     }
 
     public override void ExecuteOnNavigated()

@@ -15,6 +15,7 @@ namespace DraraRen.ViewModels
     public class VertoNfcSendConfigViewModel : BaseViewModel
     {
         private string _autoRestartId = "";
+        private int _runNumber;
         /// <summary>
         /// Each instance gets its own random value.
         /// </summary>
@@ -195,7 +196,9 @@ namespace DraraRen.ViewModels
             // The restart delegate decides which send is repeated; HandleFinished calls it after
             // every finished attempt.
             _restartDelegate = StartSendCommandInternal;
-            // Any NFC operation still in progress is canceled before the new one starts.
+            // Any NFC operation still in progress is canceled before the new one starts; its run
+            // number is replaced first, so its result is dropped.
+            _runNumber++;
             _nfcLockService.Cancel();
             StartSendCommandInternal();
         }
@@ -210,6 +213,7 @@ namespace DraraRen.ViewModels
             _autoRestart = true;
             _autoRestartId = Guid.NewGuid().ToString();
             _restartDelegate = StartSendProfileInternal;
+            _runNumber++;
             _nfcLockService.Cancel();
             StartSendProfileInternal();
         }
@@ -224,6 +228,7 @@ namespace DraraRen.ViewModels
             _autoRestart = true;
             _autoRestartId = Guid.NewGuid().ToString();
             _restartDelegate = StartSendManuellProfileInternal;
+            _runNumber++;
             _nfcLockService.Cancel();
             StartSendManuellProfileInternal();
         }
@@ -236,6 +241,8 @@ namespace DraraRen.ViewModels
         {
             //Init text and button
             InitTextAndData();
+            // A run started later replaces this number; this run's result is then stale.
+            var runNumber = ++_runNumber;
             
             MainThread.BeginInvokeOnMainThread(async () =>
             {   
@@ -244,6 +251,8 @@ namespace DraraRen.ViewModels
                     IsWorking = true;
                     //Starten!
                     var vertoResult = await _nfcLockService.SendCommandAsync(_commandType, _profile, _processor);
+                    if (runNumber != _runNumber)
+                        return;
     	            // An error reported by the service is ignored once the user has canceled, so a
     	            // cancel is never shown as a failure.
     	            if (vertoResult.HasError && !IsCanceled)
@@ -310,7 +319,7 @@ namespace DraraRen.ViewModels
                 {
                     // Exceptions after a cancel are neither logged nor shown, because canceling
                     // the service can make the pending call fail.
-                    if (!IsCanceled)
+                    if (!IsCanceled && runNumber == _runNumber)
                     {
                         Log.Base.e(e);
                         StateReceived(ProcessState.Error, e.Message);
@@ -318,8 +327,10 @@ namespace DraraRen.ViewModels
                 }
                 finally
                 {
-                    // IsWorking is cleared even on the early return after an error.
-                    IsWorking = false;
+                    // IsWorking is cleared even on the early return after an error, but not by a
+                    // run that a later one replaced.
+                    if (runNumber == _runNumber)
+                        IsWorking = false;
                 }
             });
         }
@@ -378,6 +389,8 @@ namespace DraraRen.ViewModels
         {
           //Init text and button
             InitTextAndData();
+            // A run started later replaces this number; this run's result is then stale.
+            var runNumber = ++_runNumber;
             
             MainThread.BeginInvokeOnMainThread(async () =>
             {   
@@ -386,6 +399,8 @@ namespace DraraRen.ViewModels
                     IsWorking = true;
                     //Starten!
                     var vertoResult = await _nfcLockService.SendProfileDataAsync(_profile, _processor);
+                    if (runNumber != _runNumber)
+                        return;
     	            if (vertoResult.HasError && !IsCanceled)
 	                {
 	                    StateReceived(ProcessState.Error, vertoResult.ErrorMessage);
@@ -405,7 +420,7 @@ namespace DraraRen.ViewModels
                 }
                 catch(Exception e)
                 {
-                    if (!IsCanceled)
+                    if (!IsCanceled && runNumber == _runNumber)
                     {
                         Log.Base.e(e);
                         StateReceived(ProcessState.Error, e.Message);
@@ -413,7 +428,8 @@ namespace DraraRen.ViewModels
                 }
                 finally
                 {
-                    IsWorking = false;
+                    if (runNumber == _runNumber)
+                        IsWorking = false;
                 }
             });
         }
@@ -425,6 +441,8 @@ namespace DraraRen.ViewModels
         {
           //Init text and button
             InitTextAndData();
+            // A run started later replaces this number; this run's result is then stale.
+            var runNumber = ++_runNumber;
             
             MainThread.BeginInvokeOnMainThread(async () =>
             {   
@@ -433,6 +451,8 @@ namespace DraraRen.ViewModels
                     IsWorking = true;
                     //Starten!
                     var vertoResult = await _nfcLockService.SendManualProfileDataAsync(_profile, _processor);
+                    if (runNumber != _runNumber)
+                        return;
     	            if (vertoResult.HasError && !IsCanceled)
 	                {
 	                    StateReceived(ProcessState.Error, vertoResult.ErrorMessage);
@@ -452,7 +472,7 @@ namespace DraraRen.ViewModels
                 }
                 catch(Exception e)
                 {
-                    if (!IsCanceled)
+                    if (!IsCanceled && runNumber == _runNumber)
                     {
                         Log.Base.e(e);
                         StateReceived(ProcessState.Error, e.Message);
@@ -460,7 +480,8 @@ namespace DraraRen.ViewModels
                 }
                 finally
                 {
-                    IsWorking = false;
+                    if (runNumber == _runNumber)
+                        IsWorking = false;
                 }
             });
         }
@@ -652,16 +673,14 @@ namespace DraraRen.ViewModels
 	            MainThread.BeginInvokeOnMainThread(async () =>
 	            {
 					await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(PrisaRiaResUi.Get("Error"), errorMsg, PrisaRiaResUi.Get("OK"));
-					Task.Run(() =>
+					// Restart only if auto restart is still on and no cancel or new start happened
+					// while the error dialog was open; ExecuteCancel sets the id to empty, which
+					// fails the last check. Still on the main thread, so a cancel cannot slip in
+					// between the check and the restart.
+					if (_autoRestart && currentAutoRestartId == _autoRestartId && !string.IsNullOrEmpty(_autoRestartId))
 					{
-						// Restart only if auto restart is still on and no cancel or new start
-						// happened while the error dialog was open; ExecuteCancel sets the id to
-						// empty, which fails the last check.
-						if (_autoRestart && currentAutoRestartId == _autoRestartId && !string.IsNullOrEmpty(_autoRestartId))
-						{
-							_restartDelegate();
-						}
-					});
+						_restartDelegate();
+					}
 				});
             }
             else
@@ -676,16 +695,13 @@ namespace DraraRen.ViewModels
 					// After success or cancel the result stays visible for 5 seconds before the
 					// flow restarts and shows the search step again.
 					await Task.Delay(5000);
-					Task.Run(() =>
+					// Same guard as the error path: the 5000 ms wait plus an optional info dialog
+					// leave time for the user to cancel or start another send, and a stale restart
+					// must not run.
+					if (_autoRestart && currentAutoRestartId == _autoRestartId && !string.IsNullOrEmpty(_autoRestartId))
 					{
-						// Same guard as the error path: the 5000 ms wait plus an optional info
-						// dialog leave time for the user to cancel or start another send, and a
-						// stale restart must not run.
-						if (_autoRestart && currentAutoRestartId == _autoRestartId && !string.IsNullOrEmpty(_autoRestartId))
-						{
-							_restartDelegate();
-						}
-					});
+						_restartDelegate();
+					}
 				});
             }
             

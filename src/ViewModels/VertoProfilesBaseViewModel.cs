@@ -105,8 +105,8 @@ public abstract class VertoProfilesBaseViewModel : BaseViewModel, ICollectionVie
         _settingsService = settingsService;
         Profiles = new ObservableCollection<VertoProfileViewModel>();
         Profiles.CollectionChanged += Profiles_CollectionChanged;
-        // Loading runs off the UI thread, so Profiles may still be empty right after construction.
-        _ = Task.Run(() => LoadProfilesAsync());
+        // Loading is not awaited, so Profiles may still be empty right after construction.
+        _ = LoadProfilesAsync();
     }
 
     /// <summary>
@@ -150,7 +150,7 @@ public abstract class VertoProfilesBaseViewModel : BaseViewModel, ICollectionVie
         base.ExecuteOnAppearing();
         // Reloads on every appearance so changes saved elsewhere show up. The state is reset
         // without waiting for the load to finish.
-        Task.Run(() => LoadProfilesAsync());
+        _ = LoadProfilesAsync();
         CurrentState = StateKey.ProfileList;
     }
 

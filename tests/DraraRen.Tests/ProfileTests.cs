@@ -200,6 +200,26 @@ public class ProfileTests(AppFixture app)
         Assert.Equal(installationTest.ProfileName, (await AppFixture.OnMainAsync(() => viewModel.Profiles[0])).ProfileName);
     }
 
+    [Theory]
+    [InlineData("//start/pincode/profile")]
+    [InlineData("//start/nfc/profile")]
+    [InlineData("//start/nfc/execute")]
+    public async Task AnAppearingPageListsItsProfilesOnTheMainThread(string route)
+    {
+        var page = await app.OpenAsync<Page>(route);
+        var onMain = new List<bool>();
+        await AppFixture.OnMainAsync(() => ((System.Collections.Specialized.INotifyCollectionChanged)((dynamic)page.BindingContext).Profiles).CollectionChanged
+            += (sender, e) => { lock (onMain) onMain.Add(Host.Phone.MainThread.IsMainThread); });
+
+        await app.Phone.GoToAsync("//about");
+        await app.Phone.GoToAsync(route);
+
+        await AppFixture.WaitForAsync(() => { lock (onMain) return onMain.Count > 0; });
+        await Task.Delay(500);
+        lock (onMain)
+            Assert.All(onMain, Assert.True);
+    }
+
     [Fact]
     public async Task BackLeavesTheEditorAndCancelLeavesTheSend()
     {

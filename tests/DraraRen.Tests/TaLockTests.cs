@@ -18,8 +18,11 @@ public class TaLockTests(AppFixture app)
         var sender = await SenderOf(page);
         await AppFixture.PressAsync(page, AppFixture.Text("TransmitCmd"));
         await AppFixture.WaitForAsync(() => sender.CurrentState == "SearchForTag");
+        // Seen as it changes: after an error the next send starts as soon as the dialog is closed.
+        bool finished = false;
+        await AppFixture.OnMainAsync(() => sender.PropertyChanged += (s, e) => finished |= sender.CurrentState == "Finished");
         Assert.True(await app.Phone.HoldAsync(tag.CreateTag()));
-        await AppFixture.WaitForAsync(() => sender.CurrentState == "Finished", 60000);
+        await AppFixture.WaitForAsync(() => finished, 60000);
         return sender;
     }
 
@@ -186,6 +189,8 @@ public class TaLockTests(AppFixture app)
         var page = await app.OpenAsync<ExecuteFingerprintPage>("//start/fingerprint/execute");
         await AppFixture.CheckAsync(page, AppFixture.Text("Command_DeleteAllUsers"));
         var sender = await SenderOf(page);
+        var offMain = new List<string>();
+        await AppFixture.OnMainAsync(() => sender.PropertyChanged += (s, e) => { if (!Host.Phone.MainThread.IsMainThread) lock (offMain) offMain.Add(e.PropertyName); });
 
         await AppFixture.PressAsync(page, AppFixture.Text("TransmitCmd"));
         await Task.Delay(1500);
@@ -203,6 +208,30 @@ public class TaLockTests(AppFixture app)
         await CancelAsync(page);
         Assert.Equal("SelectCommand", await AppFixture.OnMainAsync(() => ((ExecuteBaseViewModel)page.BindingContext).CurrentState));
         Assert.True(await AppFixture.OnMainAsync(() => sender.IsCanceled));
+        lock (offMain)
+            Assert.Empty(offMain);
+    }
+
+    [Fact]
+    public async Task StartingTheSendAgainDropsTheRunBefore()
+    {
+        var taLock = new TaLock(ProfileType.Fingerprint);
+        var page = await app.OpenAsync<ExecuteFingerprintPage>("//start/fingerprint/execute");
+        await AppFixture.CheckAsync(page, AppFixture.Text("Command_AddUser"));
+        var sender = await SenderOf(page);
+        await AppFixture.PressAsync(page, AppFixture.Text("TransmitCmd"));
+        await AppFixture.WaitForAsync(() => sender.CurrentState == "SearchForTag");
+        int before = AppFixture.MessageCount;
+
+        await AppFixture.OnMainAsync(() => sender.StartSendCommand(new ProfileData { ProfileType = ProfileType.Fingerprint }, CommandType.AddUser));
+        await Task.Delay(2000);
+
+        Assert.Empty(AppFixture.MessagesSince(before));
+        Assert.Equal("SearchForTag", await AppFixture.OnMainAsync(() => sender.CurrentState));
+        Assert.True(await app.Phone.HoldAsync(taLock.Tag.CreateTag()));
+        await AppFixture.WaitForAsync(() => sender.IsSuccess, 30000);
+        Assert.Equal(1, taLock.Users);
+        await CancelAsync(page);
     }
 
     [Fact]

@@ -46,8 +46,11 @@ public class VertoLockTests(AppFixture app)
         var sender = await SenderOf(page);
         await AppFixture.PressAsync(page, button);
         await AppFixture.WaitForAsync(() => sender.CurrentState == "SearchForTag");
+        // Seen as it changes: after an error the next send starts as soon as the dialog is closed.
+        bool finished = false;
+        await AppFixture.OnMainAsync(() => sender.PropertyChanged += (s, e) => finished |= sender.CurrentState == "Finished");
         Assert.True(await app.Phone.HoldAsync(vertoLock.Tag.CreateTag()));
-        await AppFixture.WaitForAsync(() => sender.CurrentState == "Finished", 60000);
+        await AppFixture.WaitForAsync(() => finished, 60000);
         return sender;
     }
 
@@ -162,6 +165,30 @@ public class VertoLockTests(AppFixture app)
         Assert.True(await AppFixture.OnMainAsync(() => sender.IsSuccess));
         Assert.Equal(BoltState.Open, vertoLock.BoltState);
         await CancelAsync(page);
+    }
+
+    [Fact]
+    public async Task StartingTheSendAgainDropsTheRunBeforeAndTheNextStartsOnTheMainThread()
+    {
+        var (page, vertoLock) = await ConfiguredLockAndExecutePageAsync();
+        var sender = await SenderOf(page);
+        await AppFixture.PressAsync(page, AppFixture.Text("Command_Open"));
+        await AppFixture.WaitForAsync(() => sender.CurrentState == "SearchForTag");
+        var offMain = new List<string>();
+        await AppFixture.OnMainAsync(() => sender.PropertyChanged += (s, e) => { if (!Host.Phone.MainThread.IsMainThread) lock (offMain) offMain.Add(e.PropertyName); });
+        int before = AppFixture.MessageCount;
+
+        var profile = new ProfileData { ProfileType = ProfileType.Nfc, MasterCode = Password, UserCode = vertoLock.ProjectId };
+        await AppFixture.OnMainAsync(() => sender.StartSendCommand(profile, CommandType.Open));
+        await Task.Delay(2000);
+        Assert.Empty(AppFixture.MessagesSince(before));
+        Assert.True(await app.Phone.HoldAsync(vertoLock.Tag.CreateTag()));
+        await AppFixture.WaitForAsync(() => sender.IsSuccess, 30000);
+        Assert.Equal(BoltState.Open, vertoLock.BoltState);
+        await AppFixture.WaitForAsync(() => sender.CurrentState == "SearchForTag", 15000);
+        await CancelAsync(page);
+        lock (offMain)
+            Assert.Empty(offMain);
     }
 
     [Fact]
