@@ -1,15 +1,15 @@
-using System.Runtime.CompilerServices;
 using DraraRen.Base;
 
 namespace DraraRen.Controls;
 
-public partial class NfcSendConfigProfileView : ContentView
+public partial class NfcSendConfigView : ContentView
 {
-    /// <summary>
-    /// Bindings resolve against the inherited BindingContext; this view sets none.
-    /// </summary>
-    public NfcSendConfigProfileView()
-    {
-        InitializeComponent();
-    }
+	/// <summary>
+	/// Owns no state; everything shown comes from the inherited binding context.
+	/// </summary>
+	public NfcSendConfigView()
+	{
+		// Loads the XAML tree, so it must run before any child is touched.
+		InitializeComponent();
+	}
 }

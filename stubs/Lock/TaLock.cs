@@ -94,7 +94,7 @@ public class TaLock : ILockProcessor
         byte[] answer = new byte[444];
         answer[0] = 0x11;
         NextRandom().CopyTo(answer, 1);
-        Secp1921r1Helper.CreateSignature(answer, _certificate.KeyPair, new OffsetAndLength(0, 48)).CopyTo(answer, 48);
+        Secp192r1Helper.CreateSignature(answer, _certificate.KeyPair, new OffsetAndLength(0, 48)).CopyTo(answer, 48);
         _certificate.ConvertToBytes().CopyTo(answer, 328);
         return answer;
     }
@@ -104,7 +104,7 @@ public class TaLock : ILockProcessor
         if (!request.AsSpan(1, 3).SequenceEqual(_random))
             return Acknowledge(GeneralError);
         byte[] appPublicKey = request[364..412];
-        Secp1921r1Helper.CheckSignatureInByteArray(request, request[64..112], appPublicKey, new OffsetAndLength(0, 64));
+        Secp192r1Helper.CheckSignatureInByteArray(request, request[64..112], appPublicKey, new OffsetAndLength(0, 64));
         byte[] secret = Secp192r1.CreateSharedSecret((ECPrivateKeyParameters)_certificate.KeyPair.Private, appPublicKey);
         byte[] hash = SHA256.HashData(secret);
         _aesKey = hash[..16];

@@ -34,7 +34,7 @@ namespace DraraRen.Services.Protocol
                 //encrypt 32 bytes of data from pos 32
                 AESHelper.EncryptInByteArray(data, context.AESKey, randomAES, new OffsetAndLength(32, 32));
                 //create signature over the first part of data
-                var signature = Secp1921r1Helper.CreateSignature(data, context.AppCertificate.KeyPair, new OffsetAndLength(0, 64));
+                var signature = Secp192r1Helper.CreateSignature(data, context.AppCertificate.KeyPair, new OffsetAndLength(0, 64));
                 WriteByteBlock(signature, data, 64, 48);
 
             }

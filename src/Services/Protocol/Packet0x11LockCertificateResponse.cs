@@ -41,7 +41,7 @@ namespace DraraRen.Services.Protocol
                 // Check Lock-Signatur Byte 48..96
                 byte[] lockSignatureFromData = BytesHelper.ReadBytes(rcvData, 48, 48);
 
-                Secp1921r1Helper.CheckSignatureInByteArray(rcvData, lockSignatureFromData, context.LockCertificate.GetPublicKeyAsBytes(), new OffsetAndLength(0, 48));
+                Secp192r1Helper.CheckSignatureInByteArray(rcvData, lockSignatureFromData, context.LockCertificate.GetPublicKeyAsBytes(), new OffsetAndLength(0, 48));
             }
         }
     }

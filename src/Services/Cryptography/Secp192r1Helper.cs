@@ -4,7 +4,7 @@ using DraraRen.Services.Protocol;
 
 namespace DraraRen.Services.Cryptography
 {
-    public static class Secp1921r1Helper
+    public static class Secp192r1Helper
     {
         public static byte[] CreateSignature(byte[] src, AsymmetricCipherKeyPair keyPair, params OffsetAndLength[] offsetAndLength)
         {
