@@ -193,7 +193,7 @@ namespace DraraRen.Platforms
             .AddFlags(ActivityFlags.SingleTop);
             // Android 12 (API 31) requires PendingIntents to state whether they are mutable. The
             // intent is mutable so the system can add the tag extras to it.
-            if((int)Build.VERSION.SdkInt >= 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 pendingIntent = PendingIntent.GetActivity(mainActivity, 0, intent, PendingIntentFlags.Mutable | PendingIntentFlags.UpdateCurrent);
             }
@@ -390,7 +390,7 @@ namespace DraraRen.Platforms
                 Intent intent;
                 // API level 16 is where the NFC settings screen action appears. Older versions
                 // open wireless settings.
-                if ((int)Build.VERSION.SdkInt >= 16)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
                 {
                     intent = new Intent(Android.Provider.Settings.ActionNfcSettings);
                 }
@@ -422,7 +422,7 @@ namespace DraraRen.Platforms
             tx[pos++] = cmd;
             if (hasExtraByte)
             {
-                tx[pos++] = (byte)0x02;
+                tx[pos++] = 0x02;
             }
             byte[] idar = GetTagId();
 

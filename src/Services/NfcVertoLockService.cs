@@ -376,7 +376,7 @@ public class NfcVertoLockService : INfcVertoLockService
         await Task.Delay(MAILBOX_BREATHER);
         processorInterface.SendProgress(40);
 
-        context.StartTranportSession();
+        context.StartTransportSession();
         await FetchStatusAsync(processorInterface, context, deadlineTime, initialConfig, ignoreUnknown);
 
         // Non-short-circuit OR; both operands are plain bools so the result is the same as ||.

@@ -14,8 +14,8 @@ public class AboutViewModel : BaseViewModel
     /// <summary>
     /// Dev mode needs 7 taps whose first and last lie within 3 seconds.
     /// </summary>
-    private const int RequiredTabCountForDevMode = 7;
-    private const int RequiredTabMaxTimeInSec = 3; // seconds
+    private const int RequiredTapCountForDevMode = 7;
+    private const int RequiredTapMaxTimeInSec = 3; // seconds
 
     private string _version;
     public string Version
@@ -108,18 +108,18 @@ public class AboutViewModel : BaseViewModel
 
             // Keeps only the latest 7 timestamps, making this a sliding window: taps at 0.0 to 2.9
             // s activate, a slow first tap is dropped later.
-            while (_dateList.Count > RequiredTabCountForDevMode)
+            while (_dateList.Count > RequiredTapCountForDevMode)
             {
                 _dateList.RemoveAt(0);
             }
 
-            if (_dateList.Count == RequiredTabCountForDevMode)
+            if (_dateList.Count == RequiredTapCountForDevMode)
             {
                 var firstDate = _dateList[0];
                 var diff = DateTime.UtcNow - firstDate;
                 // Example: 7 taps spanning 2.5 s activate; spanning 3.2 s do not, but the next
                 // quick tap may.
-                if (diff < TimeSpan.FromSeconds(RequiredTabMaxTimeInSec))
+                if (diff < TimeSpan.FromSeconds(RequiredTapMaxTimeInSec))
                 {
                     doActivate = true;
                     // Counting starts again, so further taps do not activate it once more.

@@ -101,7 +101,7 @@ public abstract class ExecuteBaseViewModel : BaseViewModel, IBackNavigationSuppo
         CommandType = CommandType.None;
         // Each appearance resets the command and the state, so a page shown again never opens
         // mid-send or with the old command.
-        CurrentState = "SelectCommand";
+        CurrentState = StateKey.SelectCommand;
         IsDevMode = _generalSettings.IsDevModeEnabled();
     }
 
@@ -122,7 +122,7 @@ public abstract class ExecuteBaseViewModel : BaseViewModel, IBackNavigationSuppo
 
     private void Cancel()
     {
-        CurrentState = "SelectCommand";
+        CurrentState = StateKey.SelectCommand;
         NfcSendConfigViewModel?.CancelCommand.Execute(null);
     }
 
@@ -154,7 +154,7 @@ public abstract class ExecuteBaseViewModel : BaseViewModel, IBackNavigationSuppo
         // bei Android the OS handling NFC show its own UI, so switching not needed
         if (!_osHasOwnNfcUI)
         {
-            CurrentState = "SendCommand";
+            CurrentState = StateKey.SendCommand;
         }
         else
         {

@@ -541,7 +541,7 @@ namespace DraraRen.ViewModels
             _autoRestartId = string.Empty;
             CurrentStepText = PrisaRiaResUi.Get("SendConfig_Cancel_Step3");
             NfcResult = NfcResult.Canceled;
-            CurrentState = "Finished";
+            CurrentState = StateKey.Finished;
             _nfcLockService.Cancel();
         }
 

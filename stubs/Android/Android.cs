@@ -200,6 +200,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        JellyBean = 16,
         S = 31,
         Tiramisu = 33,
         UpsideDownCake = 34

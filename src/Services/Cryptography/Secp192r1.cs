@@ -121,19 +121,19 @@ namespace DraraRen.Services.Cryptography
         {
             // SM2 encryption over the secp192r1 key; the ciphertext is longer than the input
             // because it carries a point and a digest.
-            var decryptedBytes = new SM2Engine();
+            var engine = new SM2Engine();
             // Fresh randomness per call, so encrypting the same data twice gives different
             // ciphertexts.
-            decryptedBytes.Init(true, new ParametersWithRandom(publicKeyParameters, new SecureRandom()));
-            var bytes = decryptedBytes.ProcessBlock(dataToCrypt, 0, dataToCrypt.Length);
+            engine.Init(true, new ParametersWithRandom(publicKeyParameters, new SecureRandom()));
+            var bytes = engine.ProcessBlock(dataToCrypt, 0, dataToCrypt.Length);
             return bytes;
         }
 
         public static byte[] Decrypt(byte[] dataToDecrypt, ECPrivateKeyParameters privateKeyParameters)
         {
-            var decryptedBytes = new SM2Engine();
-            decryptedBytes.Init(false, privateKeyParameters);
-            var bytes = decryptedBytes.ProcessBlock(dataToDecrypt, 0, dataToDecrypt.Length);
+            var engine = new SM2Engine();
+            engine.Init(false, privateKeyParameters);
+            var bytes = engine.ProcessBlock(dataToDecrypt, 0, dataToDecrypt.Length);
             return bytes;
         }
 

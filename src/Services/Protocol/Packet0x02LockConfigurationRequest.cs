@@ -32,7 +32,7 @@ namespace DraraRen.Services.Protocol
 
             byte[] buffer = new byte[384 + indexBlock.Length + additionalTaInformation.Length];
             // 0: InitialByte
-            BytesHelper.WriteByte(0x02, buffer, 0);
+            BytesHelper.WriteByte(InitialByte, buffer, 0);
 
             // 1: Random[3]
             BytesHelper.WriteByteBlock(context.Random, buffer, 1, 3);

@@ -24,7 +24,7 @@ namespace DraraRen.Services.Protocol
             byte[] buffer = new byte[96];
 
             // 0: InitialByte
-            buffer[0] = 0x03;
+            buffer[0] = InitialByte;
 
             // Protokoll-Version 2: Byte 1-3
             BytesHelper.WriteByteBlock(context.Random, buffer, 1, 3);

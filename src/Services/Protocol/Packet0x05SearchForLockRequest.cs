@@ -9,7 +9,7 @@ namespace DraraRen.Services.Protocol
             byte[] buffer = new byte[1];
 
             // 0: InitialByte
-            buffer[0] = 0x05;
+            buffer[0] = InitialByte;
 
             return buffer;
         }

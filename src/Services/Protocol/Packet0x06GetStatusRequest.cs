@@ -9,7 +9,7 @@ namespace DraraRen.Services.Protocol
             byte[] buffer = new byte[460];
 
             // 0: InitialByte
-            buffer[0] = 0x06;
+            buffer[0] = InitialByte;
 
             // 4: ChipNumber[12]
             BytesHelper.WriteByteBlock(context.ChipNumber, buffer, 4, 12);

@@ -25,7 +25,7 @@ public class VertoSessionContext
         ProfileData = profileData;
         TransportKey = CONFIGURED_TRANSPORT_KEY;
         AdminKey = AdminKeyOf(profileData.MasterCode);
-        StartTranportSession();
+        StartTransportSession();
     }
 
     public ProfileData ProfileData { get; }
@@ -58,7 +58,7 @@ public class VertoSessionContext
     public string LockId { get; set; }
     public string LockName { get; set; }
 
-    public void StartTranportSession() => SetSession(TransportSession, TransportKey);
+    public void StartTransportSession() => SetSession(TransportSession, TransportKey);
 
     public void StartConfigSession() => SetSession(ConfigSession, TransportKey);
 

@@ -39,7 +39,7 @@ public static class HideKeyboardHandler
         foreach (var layout in layouts) {
             // Calling EnableHideKeyboard twice leaves each layout with a single marked recognizer,
             // not two.
-            if (!HasTabGestureEvent(layout)) {
+            if (!HasTapGestureEvent(layout)) {
                 var tap = new TapGestureRecognizer { ClassId = TapGestureRecognizerId };
                 tap.Tapped += EventForKeyboardHiding;
                 layout.GestureRecognizers.Add(tap);
@@ -63,7 +63,7 @@ public static class HideKeyboardHandler
         }
     }
 
-    static bool HasTabGestureEvent(Layout layout) {
+    static bool HasTapGestureEvent(Layout layout) {
         foreach (var gesture in layout.GestureRecognizers) {
             if (gesture is TapGestureRecognizer tap && tap.ClassId == TapGestureRecognizerId) {
                 return true;
