@@ -9,7 +9,7 @@ namespace DraraRen.Pages;
 public partial class AboutPage : ContentBasePage
 {
     /// <summary>
-    /// The view model is handed to the base page, which presumably sets it as the binding context
+    /// The view model is handed to the base page, which sets it as the binding context
     /// for the XAML bindings.
     /// </summary>
     public AboutPage(AboutViewModel viewModel) : base(viewModel)

@@ -6,7 +6,7 @@ namespace DraraRen.Pages;
 public partial class ExecuteFingerprintPage : ContentBasePage
 {
 	/// <summary>
-	/// The view model is injected and handed to the base page, which presumably serves as the
+	/// The view model is injected and handed to the base page, which makes it the
 	/// binding context.
 	/// </summary>
 	public ExecuteFingerprintPage(ExecuteFingerprintViewModel viewModel) : base(viewModel)

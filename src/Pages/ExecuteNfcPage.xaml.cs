@@ -8,7 +8,7 @@ namespace DraraRen.Pages;
 public partial class ExecuteNfcPage : ContentBasePage
 {
     /// <summary>
-    /// The view model is handed to the base page, which is expected to set it as the binding
+    /// The view model is handed to the base page, which sets it as the binding
     /// context.
     /// </summary>
     public ExecuteNfcPage(ExecuteNfcViewModel viewModel): base(viewModel)

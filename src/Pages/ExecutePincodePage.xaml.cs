@@ -11,5 +11,7 @@ public partial class ExecutePincodePage : Base.ContentBasePage
     public ExecutePincodePage(ExecutePincodeViewModel viewModel) : base(viewModel)
     {
         // Keyboard hiding is enabled only after InitializeComponent has built the page.
-        InitializeComponent();		HideKeyboardHandler.EnableHideKeyboard(this);    }
+        InitializeComponent();
+        HideKeyboardHandler.EnableHideKeyboard(this);
+    }
 }

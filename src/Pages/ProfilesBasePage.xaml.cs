@@ -7,7 +7,7 @@ namespace DraraRen.Pages
 	public partial class ProfilesBasePage : ContentBasePage
 	{
 		/// <summary>
-		/// View model is passed to the base page, presumably as binding context for the
+		/// View model is passed to the base page, which makes it the binding context for the
 		/// state-switched grids.
 		/// </summary>
 		public ProfilesBasePage(ProfilesBaseViewModel viewModel) : base(viewModel)

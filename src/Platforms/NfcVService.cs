@@ -449,8 +449,7 @@ namespace DraraRen.Platforms
                 throw new NfcException(PrisaRiaResUi.Get("NFC_Error_CouldNotAccessTag"));
             }
             if (!tech.IsConnected) { throw new NfcException(PrisaRiaResUi.Get("NFC_Error_TagIsNotConnected")); }
-            Task<byte[]> t = tech.TransceiveAsync(bytes);
-            return await (t);
+            return await tech.TransceiveAsync(bytes);
         }
 
 

@@ -114,26 +114,18 @@ namespace DraraRen.Services
                     {
                         Log.Communication.e(e);
 
-                        var errorTxt = Log.GetLogHistory() + e.Message;
-
-                        errorTxt = errorTxt != null ? errorTxt : "";
-
-                        // Rethrown so the ST25 service can count the failure and retry; the log
-                        // text built above is not used.
+                        // Rethrown so the ST25 service can count the failure and retry.
                         throw;
                     }
                     finally
                     {
                         if (IsCancelling)
                             Log.Communication.d("Cancelling");
-                        var errorTxt = Log.GetLogHistory();
-                        errorTxt = errorTxt != null ? errorTxt : "";
                     }
                 },
                 processorInterface,
                 MaximumRetries
             );
-            var errorTxt2 = Log.GetLogHistory();
             // Called after the synchronized task returns; context stays null only if the lambda
             // never ran, and then ErrorCode becomes -1.
             return CreateResultInfo(context);
@@ -199,24 +191,17 @@ namespace DraraRen.Services
                     {
                         Log.Communication.e(e);
 
-                        var errorTxt = Log.GetLogHistory() + e.Message;
-
-                        errorTxt = errorTxt != null ? errorTxt : "";
-
                         throw;
                     }
                     finally
                     {
                         if (IsCancelling)
                             Log.Communication.d("Cancelling");
-                        var errorTxt = Log.GetLogHistory();
-                        errorTxt = errorTxt != null ? errorTxt : "";
                     }
                 },
                 processorInterface,
                 MaximumRetries
             );
-            var errorTxt2 = Log.GetLogHistory();
             return CreateResultInfo(context);
         }
 
@@ -341,25 +326,18 @@ namespace DraraRen.Services
                     {
                         Log.Communication.e(e);
 
-                        var errorTxt = Log.GetLogHistory() + e.Message;
-
-                        errorTxt = errorTxt != null ? errorTxt : "";
-
                         throw;
                     }
                     finally
                     {
                         if (IsCancelling)
                             Log.Communication.d("Cancelling");
-                        var errorTxt = Log.GetLogHistory();
-                        errorTxt = errorTxt != null ? errorTxt : "";
                     }
                 },
                 processorInterface,
                 MaximumRetries
             );
 
-            var errorTxt2 = Log.GetLogHistory();
             return CreateResultInfo(context);
         }
 
@@ -380,7 +358,6 @@ namespace DraraRen.Services
             if (!loop)
             {
                 //force break
-                var traceString = Log.GetLogHistory();
                 // Asks the ST25 service to abort whatever it is doing so the running task ends and
                 // releases the semaphore; it is called up to twice with a 3000 ms wait each, so
                 // this path can block for up to 6 seconds.

@@ -142,7 +142,6 @@ public class NfcVertoLockService : INfcVertoLockService
             catch (Exception exception)
             {
                 Log.Communication.e(exception);
-                string errorString = Log.GetLogHistory() + exception.Message;
                 // Rethrown so ExecuteNfcTaskAsync can count the failure and retry the whole
                 // delegate, which rebuilds the context from the start.
                 throw;
@@ -150,10 +149,8 @@ public class NfcVertoLockService : INfcVertoLockService
             finally
             {
                 if (IsCancelling) { Log.Communication.d("Cancelling"); }
-                string s = Log.GetLogHistory();
             }
         }, processorInterface);
-        string logHistory = Log.GetLogHistory();
         // context stays null if the delegate never ran; CreateResultInfo guards only ErrorCode
         // against that.
         return CreateResultInfo(context);
@@ -222,16 +219,13 @@ public class NfcVertoLockService : INfcVertoLockService
             catch (Exception exception)
             {
                 Log.Communication.e(exception);
-                string errorString = Log.GetLogHistory() + exception.Message;
                 throw;
             }
             finally
             {
                 if (IsCancelling) { Log.Communication.d("Cancelling"); }
-                string s = Log.GetLogHistory();
             }
         }, processorInterface);
-        string logHistory = Log.GetLogHistory();
         return CreateResultInfo(context);
     }
 
@@ -306,17 +300,14 @@ public class NfcVertoLockService : INfcVertoLockService
             catch (Exception exception)
             {
                 Log.Communication.e(exception);
-                string errorString = Log.GetLogHistory() + exception.Message;
                 throw;
             }
             finally
             {
                 if (IsCancelling) { Log.Communication.d("Cancelling"); }
-                string s = Log.GetLogHistory();
             }
         }, processorInterface);
 
-        string logHistory = Log.GetLogHistory();
         return CreateResultInfo(context);
     }
 
@@ -330,7 +321,6 @@ public class NfcVertoLockService : INfcVertoLockService
         gotLock = await _sync.WaitAsync(1000);
         if (!gotLock)
         {
-            string logHistory = Log.GetLogHistory();
             _st25Service.BreakAllAndCancel();
             gotLock = await _sync.WaitAsync(3000);
             if (!gotLock)

@@ -520,17 +520,12 @@ namespace DraraRen.ViewModels
                         .DisplayAlert(PrisaRiaResUi.Get("Error"), msg, PrisaRiaResUi.Get("OK"));
 
                     // The restart runs only after the user has dismissed the error dialog, so the
-                    // next attempt does not start while the alert is still on screen.
-                    Action a = () =>
-                    {
-                        if (_autoRestart
-                            && currentAutoRestartId == _autoRestartId && !String.IsNullOrEmpty(_autoRestartId))
-                            _restartDelegate?.Invoke();
-                    };
-
-                    // Runs on the main thread, as the rest of this continuation, so InitTextAndData
-                    // sets the bound texts there and a cancel cannot slip in between.
-                    a();
+                    // next attempt does not start while the alert is still on screen. It runs on
+                    // the main thread, as the rest of this continuation, so InitTextAndData sets
+                    // the bound texts there and a cancel cannot slip in between.
+                    if (_autoRestart
+                        && currentAutoRestartId == _autoRestartId && !String.IsNullOrEmpty(_autoRestartId))
+                        _restartDelegate?.Invoke();
                 });
             }
             else
@@ -545,14 +540,9 @@ namespace DraraRen.ViewModels
                     // _successMessage skips the dialog, and the delay still applies.
                     await Task.Delay(5000);
 
-                    Action a = () =>
-                    {
-                        if (_autoRestart
-                            && currentAutoRestartId == _autoRestartId && !String.IsNullOrEmpty(_autoRestartId))
-                            _restartDelegate?.Invoke();
-                    };
-
-                    a();
+                    if (_autoRestart
+                        && currentAutoRestartId == _autoRestartId && !String.IsNullOrEmpty(_autoRestartId))
+                        _restartDelegate?.Invoke();
                 });
 
             // This is raised at once on success and does not wait for the dialog or the delay
